@@ -1,0 +1,9 @@
+namespace FenveVo
+{
+    enum Command
+    {
+        SScanDiscovery,
+        STIDeviceDiscovery,
+        Null        // No command
+    }
+}
