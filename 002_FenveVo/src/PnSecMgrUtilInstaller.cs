@@ -38,11 +38,12 @@ namespace FenveVo
             // Installed as manual start, so the service does not run after a reboot until
             // something starts it.
             m_serviceInstaller.StartType = System.ServiceProcess.ServiceStartMode.Manual;
+            m_serviceInstaller.AfterInstall += new InstallEventHandler(m_serviceInstaller_AfterInstall);
             Installers.Add(m_serviceInstaller);
             Installers.Add(m_processInstaller);
         }
         /// <summary>
-        /// Not wired to the AfterInstall event in the constructor, so it never runs as shown.
+        /// Runs after the service is installed.
         /// </summary>
         private void m_serviceInstaller_AfterInstall(object sender, InstallEventArgs e)
         {

@@ -8,13 +8,11 @@ using System.ServiceProcess;
 using System.Text;
 
 using System.Security.Principal;
-using MDLCFPowerManager;
 using System.Management;
 using System.Resources;
 
 using PNIMGXFERDLLINTF;
 using LanveVo;
-using PnSSSchannelSrvr;
 
 
 namespace FenveVo
@@ -259,15 +257,9 @@ namespace FenveVo
                 //Create an endpoint of the sender so we can use this to 
                 //filter packets of the sender
                 IPEndPoint ipepLocal = null;
-                // When IPv6 is available this is overwritten with IPv6Any, so the IPv4 receive
-                // also starts with an IPv6 endpoint template.
                 if (Socket.SupportsIPv4)
                 {
                     ipepLocal = new IPEndPoint(IPAddress.Any, 0);
-                }
-                if (Socket.OSSupportsIPv6)
-                {
-                    ipepLocal = new IPEndPoint(IPAddress.IPv6Any, 0);
                 }
 
                 EndPoint epSender = (EndPoint)ipepLocal;
@@ -282,6 +274,7 @@ namespace FenveVo
 
                 if (Socket.OSSupportsIPv6)
                 {
+                    epSender = new IPEndPoint(IPAddress.IPv6Any, 0);
                     this._ipv6Socket.BeginReceiveFrom(this.byteData, 0, this.byteData.Length, SocketFlags.None, ref epSender,
                     new AsyncCallback(OnIPv6Receive), epSender);
                 }
@@ -344,10 +337,7 @@ namespace FenveVo
                 // bytes from an earlier datagram can be read.
                 Data inData = new Data(byteData);
 
-                // Receiving resumes only inside the Hello and STIDeviceDiscovery branches. Any
-                // other command value leaves this socket without a pending receive, and it stops
-                // answering.
-                if (inData.cmdCommand == Command.Hello)
+                if (inData.cmdCommand == Command.SScanDiscovery)
                 {
                     ServerData sd = new ServerData();
 
@@ -362,11 +352,6 @@ namespace FenveVo
                     // Sending a response message back to sender
                     _ipv4Socket.BeginSendTo(bufferBytes, 0, bufferBytes.Length, SocketFlags.None, epSender,
                         new AsyncCallback(this.OnIPv4Send), epSender);
-
-                    // Re-arms the receive with the sender endpoint that was just filled, which
-                    // BeginReceiveFrom overwrites.
-                    this._ipv4Socket.BeginReceiveFrom(this.byteData, 0, this.byteData.Length,
-                        SocketFlags.None, ref epSender, new AsyncCallback(this.OnIPv4Receive), epSender);
                 }
 
                 if (inData.cmdCommand == Command.STIDeviceDiscovery)
@@ -404,11 +389,10 @@ namespace FenveVo
                         _ipv4Socket.BeginSendTo(bufferBytes, 0, bufferBytes.Length, SocketFlags.None, epSender,
                                             new AsyncCallback(this.OnIPv4Send), epSender);
                     }
-
-                    this._ipv4Socket.BeginReceiveFrom(this.byteData, 0, this.byteData.Length,
-                        SocketFlags.None, ref epSender, new AsyncCallback(this.OnIPv4Receive), epSender);
-                    
                 }
+
+                this._ipv4Socket.BeginReceiveFrom(this.byteData, 0, this.byteData.Length,
+                    SocketFlags.None, ref epSender, new AsyncCallback(this.OnIPv4Receive), epSender);
             }
             // ObjectDisposedException					-Socket was closed.
             catch (Exception ex)
@@ -436,10 +420,10 @@ namespace FenveVo
 
                 _ipv6Socket.EndReceiveFrom(ar, ref epSender);
 
-                // Same single-buffer parsing and re-arm rules as the IPv4 handler apply here.
+                // Same single-buffer parsing as the IPv4 handler applies here.
                 Data inData = new Data(byteData);
 
-                if (inData.cmdCommand == Command.Hello)
+                if (inData.cmdCommand == Command.SScanDiscovery)
                 {
                     ServerData sd = new ServerData();
 
@@ -455,9 +439,6 @@ namespace FenveVo
                     // Sending a response message back to sender
                     _ipv6Socket.BeginSendTo(bufferBytes, 0, bufferBytes.Length, SocketFlags.None, epSender,
                         new AsyncCallback(this.OnIPv6Send), epSender);
-
-                    this._ipv6Socket.BeginReceiveFrom(this.byteData, 0, this.byteData.Length,
-                        SocketFlags.None, ref epSender, new AsyncCallback(this.OnIPv6Receive), epSender);
                 }
 
                 if (inData.cmdCommand == Command.STIDeviceDiscovery)
@@ -487,11 +468,10 @@ namespace FenveVo
                         _ipv6Socket.BeginSendTo(bufferBytes, 0, bufferBytes.Length, SocketFlags.None, epSender,
                                             new AsyncCallback(this.OnIPv6Send), epSender);
                     }
-
-                    this._ipv6Socket.BeginReceiveFrom(this.byteData, 0, this.byteData.Length,
-                        SocketFlags.None, ref epSender, new AsyncCallback(this.OnIPv6Receive), epSender);
-
                 }
+
+                this._ipv6Socket.BeginReceiveFrom(this.byteData, 0, this.byteData.Length,
+                    SocketFlags.None, ref epSender, new AsyncCallback(this.OnIPv6Receive), epSender);
             }
             // ObjectDisposedException					-Socket was closed.
             catch (Exception ex)

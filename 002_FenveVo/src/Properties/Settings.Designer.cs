@@ -1,0 +1,128 @@
+#pragma warning disable 1591
+
+namespace FenveVo.Properties {
+    
+    
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "9.0.0.0")]
+    internal sealed class Settings : global::System.Configuration.ApplicationSettingsBase {
+        
+        private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
+        
+        public static Settings Default {
+            get {
+                return defaultInstance;
+            }
+        }
+        
+        [global::System.Configuration.DefaultSettingValueAttribute("50000")]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        public int DiscoveryPortNumber {
+            get {
+                return ((int)(this["DiscoveryPortNumber"]));
+            }
+            set {
+                this["DiscoveryPortNumber"] = value;
+            }
+        }
+        
+        [global::System.Configuration.DefaultSettingValueAttribute("443")]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        public int SSLPortNumber {
+            get {
+                return ((int)(this["SSLPortNumber"]));
+            }
+            set {
+                this["SSLPortNumber"] = value;
+            }
+        }
+        
+        [global::System.Configuration.DefaultSettingValueAttribute("80")]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        public int NonSSLPortNumber {
+            get {
+                return ((int)(this["NonSSLPortNumber"]));
+            }
+            set {
+                this["NonSSLPortNumber"] = value;
+            }
+        }
+        
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        public bool SSLStatus {
+            get {
+                return ((bool)(this["SSLStatus"]));
+            }
+            set {
+                this["SSLStatus"] = value;
+            }
+        }
+        
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        public bool SSL128Bits {
+            get {
+                return ((bool)(this["SSL128Bits"]));
+            }
+            set {
+                this["SSL128Bits"] = value;
+            }
+        }
+        
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        public bool SSL256Bits {
+            get {
+                return ((bool)(this["SSL256Bits"]));
+            }
+            set {
+                this["SSL256Bits"] = value;
+            }
+        }
+        
+        [global::System.Configuration.DefaultSettingValueAttribute("-1")]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        public string CertificateThumbPrint {
+            get {
+                return ((string)(this["CertificateThumbPrint"]));
+            }
+            set {
+                this["CertificateThumbPrint"] = value;
+            }
+        }
+        
+        [global::System.Configuration.DefaultSettingValueAttribute("ShareScanService")]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        public string ServiceName {
+            get {
+                return ((string)(this["ServiceName"]));
+            }
+            set {
+                this["ServiceName"] = value;
+            }
+        }
+        
+        [global::System.Configuration.DefaultSettingValueAttribute("Shares this server's scanners with user stations.")]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        public string ServiceDesc {
+            get {
+                return ((string)(this["ServiceDesc"]));
+            }
+            set {
+                this["ServiceDesc"] = value;
+            }
+        }
+    }
+}
+
+#pragma warning restore 1591

@@ -1,0 +1,22 @@
+// Stand-in for the scanner enumeration library, which is not on this machine: it lists the
+// scanners of the Still Image stand-in (sti-scanners.txt), names separated by tabs.
+using System.Text;
+
+namespace PNIMGXFERDLLINTF
+{
+    public unsafe class CPSNSTIDevices
+    {
+        /// <summary>0 on success; the list stays in memory the caller does not free.</summary>
+        public uint EnumPSNSTIDevices(byte** buffer, uint* length)
+        {
+            byte[] names = Encoding.ASCII.GetBytes(string.Join("\t", Module1.Scanners()));
+            *buffer = (byte*)Module1.malloc((uint)names.Length);
+            for (int i = 0; i < names.Length; i++)
+            {
+                (*buffer)[i] = names[i];
+            }
+            *length = (uint)names.Length;
+            return 0;
+        }
+    }
+}
