@@ -15,6 +15,18 @@ namespace CalriBex.Properties {
             }
         }
         
+        public Settings() {
+            // Mono saves a string setting that still holds its default as empty; assigning each
+            // value again before a save writes it out.
+            this.SettingsSaving += new global::System.Configuration.SettingsSavingEventHandler(this.RewriteValues);
+        }
+        
+        private void RewriteValues(object sender, global::System.ComponentModel.CancelEventArgs e) {
+            foreach (global::System.Configuration.SettingsPropertyValue value in this.PropertyValues) {
+                value.PropertyValue = value.PropertyValue;
+            }
+        }
+        
         [global::System.Configuration.DefaultSettingValueAttribute("50000")]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.UserScopedSettingAttribute()]
