@@ -83,12 +83,15 @@ namespace SSL
             }
         }
 
-        /// <summary>Decrypts the record in buffer in place; *size is its length in, the data's out.</summary>
+        /// <summary>
+        /// Decrypts the one record at the start of buffer in place; *size is the buffer's length
+        /// in, the data's out. Bytes past the record are left alone.
+        /// </summary>
         public int DecryptData(sbyte* buffer, int* size)
         {
             try
             {
-                byte[] record = new byte[*size];
+                byte[] record = new byte[Math.Min(*size, RECORD_HEADER + (((byte)buffer[3] << 8) | (byte)buffer[4]))];
                 for (int i = 0; i < record.Length; i++)
                 {
                     record[i] = (byte)buffer[i];

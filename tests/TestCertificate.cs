@@ -1,0 +1,55 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography.X509Certificates;
+
+namespace Tests
+{
+    /// <summary>
+    /// A self-signed certificate with its private key in the current user's Root store, put
+    /// there as Mono needs it (openssl, certmgr) and removed again on Dispose.
+    /// </summary>
+    class TestCertificate : IDisposable
+    {
+        private static readonly string keyPairs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "keypairs");
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "sharescan-cert-" + Guid.NewGuid().ToString("N"));
+        private readonly string[] keyPairsBefore;
+        public readonly X509Certificate2 Certificate;
+
+        public TestCertificate()
+        {
+            Directory.CreateDirectory(dir);
+            keyPairsBefore = Directory.Exists(keyPairs) ? Directory.GetFiles(keyPairs) : new string[0];
+            Run("openssl", "req -x509 -newkey rsa:2048 -nodes -subj /CN=ShareScanTest -days 2 -keyout k.pem -out c.pem");
+            Run("openssl", "pkcs12 -export -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -passout pass:test -in c.pem -inkey k.pem -out t.pfx");
+            Run("certmgr", "-importKey -c -p test Trust t.pfx");
+            Certificate = new X509Certificate2(Path.Combine(dir, "t.pfx"), "test");
+            X509Store store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(new X509Certificate2(Certificate.RawData));
+            store.Close();
+        }
+
+        private void Run(string tool, string arguments)
+        {
+            ProcessStartInfo start = new ProcessStartInfo(tool, arguments) { WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            using (Process process = Process.Start(start))
+            {
+                process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                if (process.ExitCode != 0) throw new InvalidOperationException(tool + " " + arguments + ": " + process.StandardError.ReadToEnd());
+            }
+        }
+
+        public void Dispose()
+        {
+            X509Store store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Remove(Certificate);
+            store.Close();
+            foreach (string file in Directory.GetFiles(keyPairs).Except(keyPairsBefore)) File.Delete(file);
+            Directory.Delete(dir, true);
+        }
+    }
+}
