@@ -7,7 +7,6 @@ using System.Threading;
 using System.Windows.Forms;
 
 
-using PnStiProxyInst;
 using System.Security.Principal;
 
 namespace CalriBex

@@ -15,10 +15,6 @@ namespace CalriBex
 {
     public class UStnServersListForm : Form
     {
-        /// <summary>
-        /// Limited broadcast address, used to reach stations on the local segment.
-        /// </summary>
-        const String broadCastAddr = "255.255.255.255";
         private System.Timers.Timer discoveryTimer;
         private System.Timers.Timer refreshTimer;
         private System.Timers.Timer addTimer;
@@ -255,6 +251,10 @@ namespace CalriBex
         {
             // Connect stays off until both a station and a scanner are selected.
             this.connectBtn.Enabled = false;
+            discoveryTimer = new System.Timers.Timer();
+            discoveryTimer.Elapsed += new ElapsedEventHandler(UdpDiscovery);
+            discoveryTimer.Interval = timerInterval;
+            discoveryTimer.Start();
         }
         //Timer callback for discovery a premade SSS station list
         private void UdpDiscovery(Object source, System.Timers.ElapsedEventArgs e)
@@ -266,7 +266,7 @@ namespace CalriBex
             bool flag = false;
             deviceList.Items.Clear();
 
-            _udpDiscClient.BroadCastToHosts(v6, broadCastAddr, flag);
+            _udpDiscClient.BroadCastToHosts(v6, Properties.Settings.Default.BroadcastAddress, flag);
 
             ShowServersList();
 
@@ -330,7 +330,7 @@ namespace CalriBex
 
             bool v6 = false;
             bool flag = false;
-            _udpDiscClient.BroadCastToHosts(v6, broadCastAddr, flag);
+            _udpDiscClient.BroadCastToHosts(v6, Properties.Settings.Default.BroadcastAddress, flag);
 
             ShowServersList();
 
@@ -473,8 +473,8 @@ namespace CalriBex
             // on scanStationList being sorted too, so that position i holds the raw response for
             // the i-th row on screen.
             string scanStation = scanStationList[serversList.SelectedIndex].ToString();
-            byte[] byteArray = enc.GetBytes(scanStation.ToCharArray());
-            byte[] deviceArray = enc.GetBytes(scannerName.ToCharArray());
+            byte[] byteArray = enc.GetBytes((scanStation + "\0").ToCharArray());
+            byte[] deviceArray = enc.GetBytes((scannerName + "\0").ToCharArray());
             
             // fixed pins both byte arrays so the pointers stay valid for the whole native call.
             fixed (Byte* pServer = byteArray, pScanner = deviceArray) 

@@ -98,6 +98,18 @@ namespace CalriBex.Properties {
                 this["StartAtLogon"] = value;
             }
         }
+        
+        [global::System.Configuration.DefaultSettingValueAttribute("255.255.255.255")]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        public string BroadcastAddress {
+            get {
+                return ((string)(this["BroadcastAddress"]));
+            }
+            set {
+                this["BroadcastAddress"] = value;
+            }
+        }
     }
 }
 
