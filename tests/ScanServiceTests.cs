@@ -1,5 +1,4 @@
 using System.Configuration.Install;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.ServiceProcess;
@@ -22,10 +21,8 @@ namespace Tests
         [Fact]
         public void StartedByMonoServiceWithArgumentsAnswersDiscoveryAndCommandsOnTheNamedPorts()
         {
-            string exe = typeof(SSMgrService).Assembly.Location;
             string lockFile = Path.Combine(Path.GetTempPath(), "scan-service-test.lock");
-            Process.Start("mono-service", "-l:" + lockFile + " -d:" + Path.GetDirectoryName(exe) + " " + exe
-                + " " + DiscoveryPort + " 50443 " + NonSslPort + " False True False -1").WaitForExit();
+            Station.StartService(lockFile, DiscoveryPort, DiscoveryPort + " 50443 " + NonSslPort + " False True False -1");
             try
             {
                 string[] hello = Station.AwaitDiscovery(DiscoveryPort).Split('\t');

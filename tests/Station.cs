@@ -12,6 +12,7 @@ namespace Tests
     class Station : IDisposable
     {
         public const int CommandLength = 29;
+        public const string TestHost = "10.77.0.2";
         private readonly TcpClient client;
         public Stream Stream;
 
@@ -51,7 +52,7 @@ namespace Tests
         }
 
         /// <summary>A discovery request laid out as the client's Data.ToByte writes it; the answer or null.</summary>
-        public static string Discover(int port, int command, byte[] datagram = null)
+        public static string Discover(int port, int command, byte[] datagram = null, string host = "127.0.0.1")
         {
             if (datagram == null)
             {
@@ -61,10 +62,10 @@ namespace Tests
                 BitConverter.GetBytes(name.Length).CopyTo(datagram, 4);
                 name.CopyTo(datagram, 12);
             }
-            using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            using (UdpClient udp = new UdpClient())
             {
                 udp.Client.ReceiveTimeout = 2000;
-                IPEndPoint from = new IPEndPoint(IPAddress.Loopback, port);
+                IPEndPoint from = new IPEndPoint(IPAddress.Parse(host), port);
                 udp.Send(datagram, datagram.Length, from);
                 try { return Encoding.ASCII.GetString(udp.Receive(ref from)); }
                 catch (SocketException) { return null; }
@@ -72,14 +73,32 @@ namespace Tests
         }
 
         /// <summary>Waits until the discovery port answers, up to ten seconds.</summary>
-        public static string AwaitDiscovery(int port)
+        public static string AwaitDiscovery(int port, string host = "127.0.0.1")
         {
             for (int i = 0; i < 5; i++)
             {
-                string answer = Discover(port, 0);
+                string answer = Discover(port, 0, null, host);
                 if (answer != null) return answer;
             }
             return null;
+        }
+
+        /// <summary>
+        /// Starts the service built beside the tests with mono-service, with these start
+        /// arguments, in the test host's namespace when one is named, and waits for discovery.
+        /// </summary>
+        public static void StartService(string lockFile, int discoveryPort, string arguments, string netns = null)
+        {
+            string exe = typeof(FenveVo.SSMgrService).Assembly.Location;
+            string command = "mono-service -l:" + lockFile + " -d:" + Path.GetDirectoryName(exe) + " " + exe + " " + arguments;
+            if (netns != null)
+            {
+                Process.Start(Path.Combine(Path.GetDirectoryName(exe), "testhost.sh")).WaitForExit();
+                command = "netns exec " + netns + " " + command;
+            }
+            int space = command.IndexOf(' ');
+            Process.Start(netns != null ? "ip" : command.Substring(0, space), netns != null ? command : command.Substring(space + 1)).WaitForExit();
+            AwaitDiscovery(discoveryPort, netns != null ? TestHost : "127.0.0.1");
         }
 
         /// <summary>Stops the service that mono-service runs under this lock file, as SIGTERM does.</summary>
