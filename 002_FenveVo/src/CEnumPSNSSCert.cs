@@ -9,7 +9,7 @@ namespace FenveVo
     /// Lists and checks certificates in the current user's Root store, since X509Store is
     /// constructed without a location.
     /// </summary>
-    class CEnumPSNSSCert
+    public class CEnumPSNSSCert
     {
 
         /// <summary>

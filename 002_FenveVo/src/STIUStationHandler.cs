@@ -11,7 +11,7 @@ using System.Runtime.InteropServices;
 namespace FenveVo
 {
 	[StructLayout(LayoutKind.Sequential, Pack = 1)] 
-	internal unsafe struct SSCertInfo
+	public unsafe struct SSCertInfo
 	{
 		[MarshalAs(UnmanagedType.LPStr)]   // this character array is an LPStr
         public string certIssuer;

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Security.Cryptography.X509Certificates;
 using System.Resources;
 using PnSecMgrUtil.Properties;
+using FenveVo;
 using System.Drawing;
 
 namespace PnSecMgrUtil

@@ -1,0 +1,60 @@
+using System;
+using System.Resources;
+using System.Globalization;
+using System.Windows.Forms;
+
+namespace PnSecMgrUtil
+{
+    class SSMgrResourceMgr
+    {
+        private static CultureInfo ci;
+        private static ResourceManager resourceMgr;
+        private static string currentCultureInfo;
+        
+        private SSMgrResourceMgr()
+        {
+        }
+        /// <summary>
+        /// Must run before GetResouceString; otherwise the culture name is null and ci is null.
+        /// </summary>
+        public static void SetCurrentCultureInfo()
+        {
+            try
+            {
+                currentCultureInfo = CultureInfo.CurrentCulture.Name;
+                ci = new CultureInfo(currentCultureInfo); 
+                SSMgrLogs.LogMessage("Current culture is " + currentCultureInfo);
+            }
+            catch (Exception e)
+            {
+                SSMgrLogs.LogMessage(e,"SetCurrentCultureInfo" , "SSMgrResourceMgr");
+            }
+        }
+
+        public static string GetResouceString(string ID)
+        {
+            string resStr="";
+            try
+            {
+                // For culture "fr-FR" this looks for ".\Resources\Resources.fr-FR.resources",
+                // resolved against the working directory.
+                string _BaseName = "Resources." + currentCultureInfo;
+                string _ExeDir = ".\\Resources";
+                resourceMgr = ResourceManager.CreateFileBasedResourceManager(_BaseName,
+                    _ExeDir, null);
+                resStr = resourceMgr.GetString(ID, ci);
+                return resStr;
+            }
+            catch (Exception e)
+            {
+                SSMgrLogs.LogMessage("Exception: " + e.Message);
+            }
+             // Reached when building the file-based manager throws, not when GetString returns
+             // null for a missing key; that null is returned at line 45 and the built-in text is
+             // never tried.
+             return Properties.Resources.ResourceManager.GetString(ID,
+               Properties.Resources.Culture);
+        }
+
+    }
+} 
