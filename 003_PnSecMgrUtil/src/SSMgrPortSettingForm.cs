@@ -78,7 +78,7 @@ namespace PnSecMgrUtil
         {
             System.Windows.Forms.Label label = new System.Windows.Forms.Label();
             label.Location = new System.Drawing.Point(12, top);
-            label.Size = new System.Drawing.Size(164, 13);
+            label.AutoSize = true;
             label.Text = text;
             return label;
         }
