@@ -33,7 +33,7 @@ namespace Tests
 
         public void Dispose()
         {
-            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f != tray).ToList()) form.Close();
+            Ui.CloseAllBut(tray);
             tray.Dispose();
             Station.StopService(lockFile);
         }

@@ -90,14 +90,15 @@ namespace Tests
         public static void StartService(string lockFile, int discoveryPort, string arguments, string netns = null)
         {
             string exe = typeof(FenveVo.SSMgrService).Assembly.Location;
-            string command = "mono-service -l:" + lockFile + " -d:" + Path.GetDirectoryName(exe) + " " + exe + " " + arguments;
+            string tool = "mono-service";
+            string command = "-l:" + lockFile + " -d:" + Path.GetDirectoryName(exe) + " " + exe + " " + arguments;
             if (netns != null)
             {
                 Process.Start(Path.Combine(Path.GetDirectoryName(exe), "testhost.sh")).WaitForExit();
-                command = "netns exec " + netns + " " + command;
+                command = "netns exec " + netns + " " + tool + " " + command;
+                tool = "ip";
             }
-            int space = command.IndexOf(' ');
-            Process.Start(netns != null ? "ip" : command.Substring(0, space), netns != null ? command : command.Substring(space + 1)).WaitForExit();
+            Process.Start(tool, command).WaitForExit();
             AwaitDiscovery(discoveryPort, netns != null ? TestHost : "127.0.0.1");
         }
 

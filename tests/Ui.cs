@@ -47,6 +47,12 @@ namespace Tests
             return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
+        /// <summary>Closes every open form but the one kept.</summary>
+        public static void CloseAllBut(Form kept)
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f != kept).ToList()) form.Close();
+        }
+
         public static T Open<T>() where T : Form
         {
             return Application.OpenForms.OfType<T>().LastOrDefault();

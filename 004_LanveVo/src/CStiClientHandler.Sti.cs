@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Text;
 
 namespace LanveVo
@@ -85,10 +86,7 @@ namespace LanveVo
         {
             byte[] text = Encoding.ASCII.GetBytes("STI error 0x" + m_hResult.ToString("X8"));
             uint count = Math.Min((uint)text.Length, ERROR_STREAM_LEN);
-            for (uint i = 0; i < count; i++)
-            {
-                buf[i] = text[i];
-            }
+            Marshal.Copy(text, 0, (IntPtr)buf, (int)count);
             *len = count;
         }
 

@@ -3,6 +3,7 @@
 // adds the same 29 bytes (5 header, 8 nonce, 16 tag) to at most 16384 bytes of data.
 using System;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Security;
@@ -32,10 +33,7 @@ namespace SSL
             try
             {
                 byte[] hash = new byte[length];
-                for (int i = 0; i < length; i++)
-                {
-                    hash[i] = thumbprint[i];
-                }
+                Marshal.Copy((IntPtr)thumbprint, hash, 0, hash.Length);
                 Server server = new Server(FindCertificate(BitConverter.ToString(hash).Replace("-", "")));
                 protocol = new TlsServerProtocol();
                 protocol.Accept(server);
@@ -69,10 +67,7 @@ namespace SSL
             try
             {
                 byte[] plain = new byte[length];
-                for (int i = 0; i < length; i++)
-                {
-                    plain[i] = (byte)data[i];
-                }
+                Marshal.Copy((IntPtr)data, plain, 0, length);
                 protocol.WriteApplicationData(plain, 0, length);
                 SendOutput(socket);
                 return length;
@@ -92,17 +87,11 @@ namespace SSL
             try
             {
                 byte[] record = new byte[Math.Min(*size, RECORD_HEADER + (((byte)buffer[3] << 8) | (byte)buffer[4]))];
-                for (int i = 0; i < record.Length; i++)
-                {
-                    record[i] = (byte)buffer[i];
-                }
+                Marshal.Copy((IntPtr)buffer, record, 0, record.Length);
                 protocol.OfferInput(record);
                 byte[] plain = new byte[protocol.GetAvailableInputBytes()];
                 protocol.ReadInput(plain, 0, plain.Length);
-                for (int i = 0; i < plain.Length; i++)
-                {
-                    buffer[i] = (sbyte)plain[i];
-                }
+                Marshal.Copy(plain, 0, (IntPtr)buffer, plain.Length);
                 *size = plain.Length;
                 return 0;
             }

@@ -1,5 +1,7 @@
 // Stand-in for the scanner enumeration library, which is not on this machine: it lists the
 // scanners of the Still Image stand-in (sti-scanners.txt), names separated by tabs.
+using System;
+using System.Runtime.InteropServices;
 using System.Text;
 
 namespace PNIMGXFERDLLINTF
@@ -11,10 +13,7 @@ namespace PNIMGXFERDLLINTF
         {
             byte[] names = Encoding.ASCII.GetBytes(string.Join("\t", Module1.Scanners()));
             *buffer = (byte*)Module1.malloc((uint)names.Length);
-            for (int i = 0; i < names.Length; i++)
-            {
-                (*buffer)[i] = names[i];
-            }
+            Marshal.Copy(names, 0, (IntPtr)(*buffer), names.Length);
             *length = (uint)names.Length;
             return 0;
         }
