@@ -97,6 +97,45 @@ namespace Tests
         }
 
         [Fact]
+        public void StationsThatStallLoseTheirSessionAndTheirLock()
+        {
+            FenveVo.Properties.Settings.Default.NonSSLPortNumber = NonSslPort + 2;
+            FenveVo.Properties.Settings.Default.SSLStatus = false;
+            FenveVo.Properties.Settings.Default.Save();
+            SSMgrTcpServer server = new SSMgrTcpServer();
+            server.StartListen();
+            try
+            {
+                using (Station idle = new Station("127.0.0.1", NonSslPort + 2))
+                using (Station stalled = new Station("127.0.0.2", NonSslPort + 2))
+                {
+                    idle.Stream.ReadTimeout = stalled.Stream.ReadTimeout = 40000;
+                    Assert.StartsWith("ACKSUC\t", idle.Command("SETDEV\t" + Scanners.First));
+                    Assert.StartsWith("ACKSUC\t", idle.Command("LCKDEV\t"));
+                    Assert.StartsWith("ACKSUC\t", stalled.Command("SETDEV\t" + Scanners.Second));
+                    Assert.StartsWith("ACKSUC\t", stalled.Command("LCKDEV\t"));
+
+                    // Half of an escape's data: the server stops waiting after 20 s and ends the session.
+                    stalled.Stream.Write(Station.Frame("ESCAPE\t10"), 0, Station.CommandLength);
+                    stalled.Stream.Write(new byte[4], 0, 4);
+                    Assert.Equal("closed after 0 bytes", Assert.Throws<IOException>(() => stalled.Read(1)).Message);
+
+                    // A station silent for 30 s loses its lock and its connection.
+                    Assert.Equal("closed after 0 bytes", Assert.Throws<IOException>(() => idle.Read(1)).Message);
+                    using (Station next = new Station("127.0.0.3", NonSslPort + 2))
+                    {
+                        Assert.StartsWith("ACKSUC\t", next.Command("SETDEV\t" + Scanners.First));
+                        Assert.StartsWith("ACKSUC\t", next.Command("LCKDEV\t"));
+                    }
+                }
+            }
+            finally
+            {
+                server.StopListen();
+            }
+        }
+
+        [Fact]
         public void InstallerInstallsTheServiceFromTheSettingsForManualStartAsLocalSystem()
         {
             PnSecMgrUtilInstaller installer = new PnSecMgrUtilInstaller();

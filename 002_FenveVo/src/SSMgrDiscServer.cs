@@ -177,9 +177,14 @@ namespace FenveVo
         private int sslEncryptBits;
 
         /// <summary>
-        /// This is the byte array used to initiate the asynchronous read on the socket, with a size of 1024
+        /// This is the byte array used to initiate the asynchronous read on the IPv4 socket, with a size of 1024
         /// </summary>
         private byte[] byteData = new byte[1024];
+
+        /// <summary>
+        /// The IPv6 socket's own receive buffer, so that the two sockets never parse each other's bytes
+        /// </summary>
+        private byte[] byteDataV6 = new byte[1024];
 
         /// <summary>
         /// This methods starts the process of listening on the socket.
@@ -275,7 +280,7 @@ namespace FenveVo
                 if (Socket.OSSupportsIPv6)
                 {
                     epSender = new IPEndPoint(IPAddress.IPv6Any, 0);
-                    this._ipv6Socket.BeginReceiveFrom(this.byteData, 0, this.byteData.Length, SocketFlags.None, ref epSender,
+                    this._ipv6Socket.BeginReceiveFrom(this.byteDataV6, 0, this.byteDataV6.Length, SocketFlags.None, ref epSender,
                     new AsyncCallback(OnIPv6Receive), epSender);
                 }
 
@@ -333,7 +338,7 @@ namespace FenveVo
 
                 _ipv4Socket.EndReceiveFrom(ar, ref epSender);
 
-                // Parsed from the shared buffer regardless of how many bytes arrived, so stale
+                // Parsed from the socket's buffer regardless of how many bytes arrived, so stale
                 // bytes from an earlier datagram can be read.
                 Data inData = new Data(byteData);
 
@@ -394,6 +399,13 @@ namespace FenveVo
                 this._ipv4Socket.BeginReceiveFrom(this.byteData, 0, this.byteData.Length,
                     SocketFlags.None, ref epSender, new AsyncCallback(this.OnIPv4Receive), epSender);
             }
+            // A failed receive or send leaves the socket open: receiving goes on.
+            catch (SocketException ex)
+            {
+                EndPoint epAny = new IPEndPoint(IPAddress.Any, 0);
+                this._ipv4Socket.BeginReceiveFrom(this.byteData, 0, this.byteData.Length,
+                    SocketFlags.None, ref epAny, new AsyncCallback(this.OnIPv4Receive), epAny);
+            }
             // ObjectDisposedException					-Socket was closed.
             catch (Exception ex)
             {
@@ -420,8 +432,8 @@ namespace FenveVo
 
                 _ipv6Socket.EndReceiveFrom(ar, ref epSender);
 
-                // Same single-buffer parsing as the IPv4 handler applies here.
-                Data inData = new Data(byteData);
+                // Same buffer parsing as the IPv4 handler applies here, on this socket's own buffer.
+                Data inData = new Data(byteDataV6);
 
                 if (inData.cmdCommand == Command.SScanDiscovery)
                 {
@@ -470,8 +482,15 @@ namespace FenveVo
                     }
                 }
 
-                this._ipv6Socket.BeginReceiveFrom(this.byteData, 0, this.byteData.Length,
+                this._ipv6Socket.BeginReceiveFrom(this.byteDataV6, 0, this.byteDataV6.Length,
                     SocketFlags.None, ref epSender, new AsyncCallback(this.OnIPv6Receive), epSender);
+            }
+            // A failed receive or send leaves the socket open: receiving goes on.
+            catch (SocketException ex)
+            {
+                EndPoint epAny = new IPEndPoint(IPAddress.IPv6Any, 0);
+                this._ipv6Socket.BeginReceiveFrom(this.byteDataV6, 0, this.byteDataV6.Length,
+                    SocketFlags.None, ref epAny, new AsyncCallback(this.OnIPv6Receive), epAny);
             }
             // ObjectDisposedException					-Socket was closed.
             catch (Exception ex)

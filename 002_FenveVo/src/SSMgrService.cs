@@ -35,8 +35,10 @@ namespace FenveVo
                 Properties.Settings.Default.CertificateThumbPrint = args[6];
                 Properties.Settings.Default.Save();
             }
-            discServer.StartListen();
+            // The TCP server first: it turns SSL off when the certificate fails, which the
+            // discovery reply then reports.
             tcpServer.StartListen();
+            discServer.StartListen();
         }
 
         protected override void OnStop()

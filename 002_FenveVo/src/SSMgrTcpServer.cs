@@ -18,6 +18,8 @@ namespace FenveVo
 		private int PSN_USTN_MAXLIFE = 30;
 		public SSMgrTcpServer()
 		{
+			_GCTimer.Elapsed += new ElapsedEventHandler(UStnConnectionGCTimer);
+			_GCTimer.Interval = 1000;
 		}
 	
 		public void StartListen()
@@ -34,7 +36,6 @@ namespace FenveVo
 				{
 					CEnumPSNSSCert pCertEnum = new CEnumPSNSSCert();
 					Boolean bIsValid = pCertEnum.ValidateCertificate(Properties.Settings.Default.CertificateThumbPrint);
-					bIsValid = true;
 					if(!bIsValid)
 					{
 						_isTLSEnabled = false;
@@ -54,6 +55,7 @@ namespace FenveVo
 				{
 					port = Properties.Settings.Default.NonSSLPortNumber;
 				}
+				_GCTimer.Start();
 				
 				//Create V4 Socket
 				if (Socket.SupportsIPv4)
@@ -70,6 +72,7 @@ namespace FenveVo
 				{
 					_mainSocketV6 = new Socket(AddressFamily.InterNetworkV6, SocketType.Stream, ProtocolType.Tcp);
 					IPEndPoint endPointV6 = new IPEndPoint(IPAddress.IPv6Any, port);
+					_mainSocketV6.SetSocketOption(SocketOptionLevel.IPv6, SocketOptionName.IPv6Only, true);
 					_mainSocketV6.Bind(endPointV6);
 					_mainSocketV6.Listen(10);
 					_mainSocketV6.BeginAccept(new AsyncCallback(OnClientConnectV6), this);
@@ -84,6 +87,7 @@ namespace FenveVo
 		
 		public void StopListen()
 		{
+			_GCTimer.Stop();
 			CloseSockets();
 		}
 
@@ -93,6 +97,7 @@ namespace FenveVo
 			{
 				STIUStationHandler uStnHandlerObj = new STIUStationHandler();
 				  uStnHandlerObj._uStnConnSock = _mainSocketV6.EndAccept (asyn);
+				_mainSocketV6.BeginAccept(new AsyncCallback(OnClientConnectV6), asyn);
 				
 				uint hdrSize=0;
 				uint trailerSize=0;
@@ -121,11 +126,9 @@ namespace FenveVo
 				}
 				
 				uStnHandlerObj.SetEncrDataSizes(hdrSize, trailerSize);
-				_uStationList.Add(uStnHandlerObj);
+				lock(_uStationList) _uStationList.Add(uStnHandlerObj);
 							
 				uStnHandlerObj.WaitForUserStationData();
-				
-				_mainSocketV6.BeginAccept(new AsyncCallback(OnClientConnectV6), asyn);
 			}
 			catch (Exception exc)
 			{
@@ -140,6 +143,7 @@ namespace FenveVo
 			{
 				STIUStationHandler uStnHandlerObj = new STIUStationHandler();
 				uStnHandlerObj._uStnConnSock = _mainSocket.EndAccept (asyn);
+				_mainSocket.BeginAccept(new AsyncCallback(OnClientConnect), asyn);
 				string uStnCount = new string (Convert.ToString(_uStationList.Count).ToCharArray());
 				SSMgrLogs.LogMessage("V4 Connected. Connection count:"+uStnCount);
 				
@@ -172,11 +176,9 @@ namespace FenveVo
 				uStnHandlerObj.SetEncrDataSizes(hdrSize, trailerSize);
 				string sSTrailerSize = new string (Convert.ToString(hdrSize).ToCharArray());
 				SSMgrLogs.LogMessage("SetEncr - hdrTrailerSize:"+sSTrailerSize);
-				_uStationList.Add(uStnHandlerObj);
+				lock(_uStationList) _uStationList.Add(uStnHandlerObj);
 			
 				uStnHandlerObj.WaitForUserStationData();
-				
-				_mainSocket.BeginAccept(new AsyncCallback(OnClientConnect), asyn);
 			}
 			catch (Exception exc)
 			{
@@ -189,7 +191,7 @@ namespace FenveVo
 		{
 			try
 			{	
-				_uStationList.Clear();
+				lock(_uStationList) _uStationList.Clear();
 				
 				if (_mainSocket != null)
 				{
@@ -209,28 +211,32 @@ namespace FenveVo
 		private void UStnConnectionGCTimer(Object tcpSvrObj, ElapsedEventArgs e)
 		{	
 			long gcWatchStart = DateTime.Now.Ticks;
-			List<STIUStationHandler>.Enumerator iterator = _uStationList.GetEnumerator();
-			
-			STIUStationHandler uStn;
-			// Iterate through the STI Device Handles and check if PS OVer is not done.
-			while (iterator.MoveNext()) 
+			lock(_uStationList)
 			{
-				uStn = iterator.Current;
-				
-				long uStnTicks = STIDeviceMap._stiDeviceMapInstance
-												.GetDeviceAccessTime(uStn._uStnIPAddress,
-																	 uStn._stiDevice);
-				long ticksDiff = gcWatchStart - uStnTicks;
-				
-				SSMgrLogs.LogMessage("GCTicks :"+gcWatchStart+" uStnTicks: "+uStnTicks);
-				if(ticksDiff > (PSN_USTN_MAXLIFE * 10 * 1000000) && (uStnTicks > 0))
+				List<STIUStationHandler>.Enumerator iterator = _uStationList.GetEnumerator();
+			
+				STIUStationHandler uStn;
+				// Iterate through the STI Device Handles and check if PS OVer is not done.
+				while (iterator.MoveNext()) 
 				{
-					uStn.ObjectCleanup();
-					SSMgrLogs.LogMessage("GCTimer: STI unlocked, Connection count:"+Convert.ToString(_uStationList.Count));
-					iterator = _uStationList.GetEnumerator();
+					uStn = iterator.Current;
+				
+					long uStnTicks = STIDeviceMap._stiDeviceMapInstance
+													.GetDeviceAccessTime(uStn._uStnIPAddress,
+																		 uStn._stiDevice);
+					long ticksDiff = gcWatchStart - uStnTicks;
+				
+					SSMgrLogs.LogMessage("GCTicks :"+gcWatchStart+" uStnTicks: "+uStnTicks);
+					if(ticksDiff > (PSN_USTN_MAXLIFE * 10 * 1000000) && (uStnTicks > 0))
+					{
+						uStn.ObjectCleanup();
+						_uStationList.Remove(uStn);
+						SSMgrLogs.LogMessage("GCTimer: STI unlocked, Connection count:"+Convert.ToString(_uStationList.Count));
+						iterator = _uStationList.GetEnumerator();
+					}
 				}
+				iterator.Dispose();
 			}
-			iterator.Dispose();
 		}
 	}
 }

@@ -65,14 +65,17 @@ namespace FenveVo
 			string key = ipAddress + _stiDevice;
 			long uStnTicks = DateTime.Now.Ticks;
 			long oldTicks = 0;
-			bool isAdded = _deviceLockTime.TryGetValue(key, out oldTicks);
-			if(isAdded == true)
+			lock(syncRoot)
 			{
-				_deviceLockTime[key] = uStnTicks;
-			}
-			else
-			{
-				_deviceLockTime.Add(key, uStnTicks);
+				bool isAdded = _deviceLockTime.TryGetValue(key, out oldTicks);
+				if(isAdded == true)
+				{
+					_deviceLockTime[key] = uStnTicks;
+				}
+				else
+				{
+					_deviceLockTime.Add(key, uStnTicks);
+				}
 			}
 			SSMgrLogs.LogMessage("AddDeviceAccessTime:"+key+":"+oldTicks+"CurTime:"+uStnTicks);
 			
@@ -83,7 +86,8 @@ namespace FenveVo
 			
 			string key = ipAddress + _stiDevice;
 			long oldTicks = 0;
-			bool isAdded = _deviceLockTime.TryGetValue(key, out oldTicks);
+			bool isAdded;
+			lock(syncRoot) isAdded = _deviceLockTime.TryGetValue(key, out oldTicks);
 			SSMgrLogs.LogMessage("GetDeviceAccessTime:"+key+":"+oldTicks);
 			if(isAdded == true)
 			{
@@ -203,10 +207,11 @@ namespace FenveVo
 		    	    	//Check certificate
 				     CEnumPSNSSCert pCertEnum = new CEnumPSNSSCert();
 		    	     Boolean bIsValid = pCertEnum.ValidateCertificate(Properties.Settings.Default.CertificateThumbPrint);
-	        	     if(!bIsValid)
+	        	     if(_isTLSEnabled && !bIsValid)
 		    	     {
 	        		    SSMgrLogs.LogMessage("Certificate validation failed");
-		    	    	_isTLSEnabled = false;
+		    	    	ObjectCleanup();
+		    	    	return;
 		             }
 				}
 				
@@ -258,7 +263,7 @@ namespace FenveVo
 					string commandAndParam = "";
 					if(_isTLSEnabled == true)
 					{
-						int dataSize = 0;
+						int dataSize = bytesReceived;
 						DecryptData(ref recvBuffer, ref dataSize);
 						commandAndParam = System.Text.Encoding.ASCII.GetString(recvBuffer, 0,dataSize);
 					}
@@ -274,6 +279,7 @@ namespace FenveVo
 					
 					//Update the last Activity time 
 					_dtLastActivity = DateTime.Now.Ticks;
+					STIDeviceMap._stiDeviceMapInstance.AddDeviceAccessTime(_uStnIPAddress, _stiDevice);
 						
 					WaitForUserStationData();
 				}
@@ -282,6 +288,7 @@ namespace FenveVo
 					SSMgrLogs.LogMessage("Data Received is Zero: "+_stiDevice+";"+_uStnIPAddress);
 					//Send a FIN to the Client.
 					_uStnConnSock.Disconnect(true);
+					_uStnConnSock.Close();
 					_stiHandler.UnlockDevice();
 					STIDevLockManager._lockMgrInstance.ReleaseLockForDevice(_uStnIPAddress, _stiDevice);
 
@@ -481,7 +488,7 @@ namespace FenveVo
 			catch (Exception exc)
 			{
 					SSMgrLogs.LogMessage(exc,"ProcessUStationCommand","SSMgrTcpServer");
-					ObjectCleanup();
+					throw;
 			}
 		}
 		
@@ -530,7 +537,7 @@ namespace FenveVo
 					lastPacketSize =  dataSize % m_sslMaxDataSize;
 					
 					
-					fixed (byte* pinnedByte = &data[0]) 
+					fixed (byte* pinnedByte = data) 
 					{
 	            		sbyte* pData = (sbyte*)pinnedByte;
 	                    for (int i = 0; i < numberOfPackets; i++)
@@ -573,8 +580,6 @@ namespace FenveVo
             {
 	            fixed (int* pEncSize = &decryptedDataSize)
 	            {
-		            decryptedDataSize = buf.Length;
-				
 		            sbyte* sData = (sbyte*)pinnedByte;
 		            iRetVal = sChannelSvr.DecryptData(sData, pEncSize);
 	            }
@@ -595,6 +600,7 @@ namespace FenveVo
 			{
 				_stiHandler.UnlockDevice();
 				STIDevLockManager._lockMgrInstance.ReleaseLockForDevice(_uStnIPAddress, _stiDevice);
+				_uStnConnSock.Close();
 				SSMgrLogs.LogMessage("Connection Object cleanup, ReleaseLockForDevice" + _stiDevice+" "+
 					                     _uStnIPAddress);
 				
