@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Windows.Forms;
 using CalriBex;
 using Xunit;
@@ -17,6 +19,8 @@ namespace Tests
 
         public ServerListTests()
         {
+            // Controls touched off the thread that made them throw, as under a debugger.
+            Control.CheckForIllegalCrossThreadCalls = true;
             Scanners.Install();
             Station.StartService(lockFile, DiscoveryPort, DiscoveryPort + " 50443 50141 False True False -1", "sshost");
             ClientSettings.Default.SSDPort = DiscoveryPort;
@@ -27,6 +31,7 @@ namespace Tests
 
         public void Dispose()
         {
+            Control.CheckForIllegalCrossThreadCalls = false;
             Station.StopService(lockFile);
         }
 
@@ -38,6 +43,12 @@ namespace Tests
             DateTime discovered = DateTime.Now.AddSeconds(3);
             Ui.Run(list.Show, () => Ui.Field<ListBox>(list, "serversList").Items.Count > 0 || DateTime.Now > discovered);
             return list;
+        }
+
+        private static void Pump(int seconds)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            Ui.Run(() => { }, () => DateTime.Now > end);
         }
 
         private static string[] Add(UStnServersListForm list, string host)
@@ -57,6 +68,23 @@ namespace Tests
             Assert.Equal(new[] { "No scanner terminal answered at 127.0.0.1" }, Add(list, "127.0.0.1"));
             Assert.Equal(new[] { Station.TestHost + " is already in the list.\nThe station already listed is: " + station }, Add(list, Station.TestHost));
             Assert.Single(Ui.Field<ListBox>(list, "serversList").Items);
+
+
+            // Two selection changes within a second look the scanners up once each, then no more.
+            using (UdpClient lookups = new UdpClient(new IPEndPoint(IPAddress.Loopback, DiscoveryPort)))
+            {
+                ClientSettings.Default.DiscoveryTime = 0;
+                ListBox servers = Ui.Field<ListBox>(list, "serversList");
+                servers.Items.Add("other (127.0.0.1)");
+                servers.SelectedItem = station;
+                servers.SelectedItem = "other (127.0.0.1)";
+                Pump(3);
+                Assert.True(lookups.Available > 0);
+                IPEndPoint from = null;
+                while (lookups.Available > 0) lookups.Receive(ref from);
+                Pump(3);
+                Assert.Equal(0, lookups.Available);
+            }
             list.Close();
         }
 

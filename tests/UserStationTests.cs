@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Resources;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using CalriBex;
@@ -101,6 +103,8 @@ namespace Tests
         [InlineData("", "1", "Enter the discovery port.")]
         [InlineData("40000", "1", "Enter a port number from 49152 to 65535.")]
         [InlineData("50200", "", "Enter the discovery time.")]
+        [InlineData("5 200", "1", "Enter the discovery port.")]
+        [InlineData("50200", "1 5", "Enter the discovery time.")]
         public void PortSettingRefusesAnEmptyFieldOrAPortOutsideTheRangeAndKeepsTheSettings(string port, string time, string message)
         {
             UStnPortSettingForm form = OpenPortSetting();
@@ -110,6 +114,35 @@ namespace Tests
             ClientSettings.Default.Reload();
             Assert.Equal(DiscoveryPort, ClientSettings.Default.SSDPort);
             Assert.Equal(1, ClientSettings.Default.DiscoveryTime);
+        }
+
+        [Fact]
+        public void ATranslationThatLacksAStringFallsBackToTheBuiltInText()
+        {
+            string dir = Path.Combine(Environment.CurrentDirectory, ".\\Resources");
+            Directory.CreateDirectory(dir);
+            try
+            {
+                using (ResourceWriter translation = new ResourceWriter(Path.Combine(dir, "Resources." + CultureInfo.CurrentCulture.Name + ".resources")))
+                {
+                    translation.AddResource("About", "A propos");
+                }
+                Assert.Equal("A propos", UStnResourceMgr.GetResouceString("About"));
+                Assert.Equal("OK", UStnResourceMgr.GetResouceString("Ok"));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void DiscoveryRequestCarriesANonAsciiNameAndMessageWhole()
+        {
+            CalriBex.Data request = new CalriBex.Data { strName = "Scann\u00e9r-PC", strMessage = "Gr\u00fc\u00dfe" };
+            FenveVo.Data received = new FenveVo.Data(request.ToByte());
+            Assert.Equal(request.strName, received.strName);
+            Assert.Equal(request.strMessage, received.strMessage);
         }
 
         [Fact]

@@ -39,10 +39,10 @@ namespace CalriBex
             List<byte> result = new List<byte>();
             //Adding the command first
             result.AddRange(BitConverter.GetBytes((int)cmdCommand));
-            //Append the length of Name and StringMessage
+            //Append the length of Name and StringMessage, in UTF-8 bytes as they are sent
             if (strName != null)
             {
-                result.AddRange(BitConverter.GetBytes(strName.Length));
+                result.AddRange(BitConverter.GetBytes(Encoding.UTF8.GetByteCount(strName)));
             }
             else
             {
@@ -50,7 +50,7 @@ namespace CalriBex
             }
             if (strMessage != null)
             {
-                result.AddRange(BitConverter.GetBytes(strMessage.Length));
+                result.AddRange(BitConverter.GetBytes(Encoding.UTF8.GetByteCount(strMessage)));
             }
             else
             {

@@ -58,6 +58,8 @@ namespace CalriBex
             UdpClient udpSocket = null;
             try
             {
+                // Cleared first, so that a failed discovery leaves no earlier results behind.
+                list.Clear();
                 //get the SS port from the config file
                 int nSSPort = Properties.Settings.Default.SSDPort;
                 //get the discovery time from the config file
@@ -72,15 +74,12 @@ namespace CalriBex
                     udpSocket = new UdpClient();
                 }
                 // IPAddress.Parse throws on text that is not an address. That exception is caught
-                // below, and the previous results stay in place.
+                // below, and the list stays empty.
                 IPEndPoint remoteEndpoint = new IPEndPoint(IPAddress.Parse(ipAddress), nSSPort);
                 //sending a UDP datagram over to the network
                 udpSocket.Send(b, b.Length, remoteEndpoint);
                 //wait for the configured discovery time for the responses to come in.
                 Thread.Sleep(nDiscoveryTime * 1000);
-                // The list is cleared only after the send and the wait succeed, so an exception
-                // before this point leaves the previous results in place.
-                list.Clear();
                 // Available counts only bytes already queued, so the loop ends as soon as the
                 // queue is empty and never blocks waiting for more replies.
                 while (udpSocket.Available > 0)
@@ -100,7 +99,7 @@ namespace CalriBex
             }
             finally
             {
-                udpSocket.Close();
+                if (udpSocket != null) udpSocket.Close();
             }
         }
     }

@@ -170,7 +170,7 @@ namespace CalriBex
 
             // A session-local named mutex keeps one instance per logon session; any process using
             // the same name blocks this one.
-            using (Mutex mutex = new Mutex(false, @"Local\" + "Test"))
+            using (Mutex mutex = new Mutex(false, @"Local\" + "CalriBex"))
             {
                 try
                 {
@@ -246,6 +246,7 @@ namespace CalriBex
             Properties.Settings.Default.StartAtLogon = this.startAtLogonMenu.Checked;
             Properties.Settings.Default.Save();
             Properties.Settings.Default.Reload();
+            RunStartup(this.startAtLogonMenu.Checked);
         }
         private void portSettingsMenu_Click(object sender, EventArgs e)
         {
@@ -275,7 +276,7 @@ namespace CalriBex
                 Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
                 if (key == null)
                 {
-                    key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");
+                    Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run").Close();
                     key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
                 }
                 if (RunOnStartup)
@@ -287,6 +288,7 @@ namespace CalriBex
                 {
                     key.DeleteValue(Application.ProductName, false);
                 }
+                key.Close();
             }
             catch (Exception)
             {

@@ -153,17 +153,17 @@ namespace CalriBex
 
         private void OkBtn_Click(object sender, EventArgs e)
         {
-            // Blank or all-space text is refused here because Convert.ToInt32 throws on an empty
-            // string.
+            // Blank or all-space text, or a blank left between digits, is refused here because
+            // Convert.ToInt32 throws on it.
             if (ssdpMskdTxtBox.Text.Length > 0 && ssdpMskdTxtBox.Text.Trim().Length == 0||
-               (ssdpMskdTxtBox.Text.Trim().Length == 0))
+               (ssdpMskdTxtBox.Text.Trim().Length == 0) || ssdpMskdTxtBox.Text.Trim().Contains(" "))
             {
                 MessageBox.Show( UStnResourceMgr.GetResouceString("SSDPEmpty"),UStnResourceMgr.GetResouceString("AppName"));
                 ssdpMskdTxtBox.Focus();
                 return;
             }
             if (discMskdTxtBox.Text.Length > 0 && discMskdTxtBox.Text.Trim().Length == 0||
-               (discMskdTxtBox.Text.Trim().Length == 0))
+               (discMskdTxtBox.Text.Trim().Length == 0) || discMskdTxtBox.Text.Trim().Contains(" "))
             {
                 MessageBox.Show( UStnResourceMgr.GetResouceString("SSLEmpty"),UStnResourceMgr.GetResouceString("AppName"));
                 discMskdTxtBox.Focus();

@@ -252,6 +252,7 @@ namespace CalriBex
             // Connect stays off until both a station and a scanner are selected.
             this.connectBtn.Enabled = false;
             discoveryTimer = new System.Timers.Timer();
+            discoveryTimer.SynchronizingObject = this;
             discoveryTimer.Elapsed += new ElapsedEventHandler(UdpDiscovery);
             discoveryTimer.Interval = timerInterval;
             discoveryTimer.Start();
@@ -314,6 +315,7 @@ namespace CalriBex
 
             // Create a timer and set a one second interval.
             refreshTimer = new System.Timers.Timer();
+            refreshTimer.SynchronizingObject = this;
             // The broadcast runs in this callback one second after the click, once the lists and
             // buttons above have been cleared and disabled.
             refreshTimer.Elapsed += new ElapsedEventHandler(RefreshDiscovery);
@@ -354,6 +356,8 @@ namespace CalriBex
         //SelectedIndexChanged event in the host list
         private void serversList_SelectedIndexChanged(object sender, EventArgs e)
         {
+            // Clearing the list leaves no station selected, and no scanners to look up.
+            if (serversList.SelectedItem == null) return;
             this.discoverBtn.Enabled = false;
             this.addBtn.Enabled = false;
             this.dnsIpTxtBox.Enabled = false;
@@ -368,8 +372,9 @@ namespace CalriBex
             this.connectBtn.Enabled = false;
 
             // A new one-shot timer is made for each selection change. SelectChanged stops and
-            // closes it on its first tick.
+            // closes the timer that ticked, on its first tick.
             selectServerTimer = new System.Timers.Timer();
+            selectServerTimer.SynchronizingObject = this;
 
             // Hook up the Elapsed event for the timer. 
             selectServerTimer.Elapsed += new ElapsedEventHandler(SelectChanged);
@@ -382,8 +387,8 @@ namespace CalriBex
         private void SelectChanged(Object source, System.Timers.ElapsedEventArgs e)
         {
             // Stop and Close on the first tick make this a one-shot delay.
-            selectServerTimer.Stop();
-            selectServerTimer.Close();
+            ((System.Timers.Timer)source).Stop();
+            ((System.Timers.Timer)source).Close();
 
             String selectedServerIpStr = serversList.SelectedItem.ToString();
             String[] strArrary;
@@ -512,6 +517,7 @@ namespace CalriBex
             Application.UseWaitCursor = true;
 
             addTimer = new System.Timers.Timer();
+            addTimer.SynchronizingObject = this;
 
             // Hook up the Elapsed event for the timer. 
             addTimer.Elapsed += new ElapsedEventHandler(AddHost);
