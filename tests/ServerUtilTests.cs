@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using PnSecMgrUtil;
 using Xunit;
 using UtilSettings = PnSecMgrUtil.Properties.Settings;
@@ -92,13 +93,21 @@ namespace Tests
         }
 
         [Fact]
-        public void StartAtLogonTogglesTheCheckAndTheSavedSetting()
+        public void StartAtLogonTogglesTheCheckTheSavedSettingAndTheRunValue()
         {
             bool before = Menu("startAtLogonMenu").Checked;
             Menu("startAtLogonMenu").PerformClick();
             Assert.Equal(!before, Menu("startAtLogonMenu").Checked);
             UtilSettings.Default.Reload();
             Assert.Equal(!before, UtilSettings.Default.StartAtLogon);
+            foreach (bool on in new[] { !before, before })
+            {
+                using (RegistryKey run = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run"))
+                {
+                    Assert.Equal(on, run.GetValue("PnSecMgrUtil") != null);
+                }
+                Menu("startAtLogonMenu").PerformClick();
+            }
         }
 
         private SSMgrPortSettingForm OpenPortSetting(string discoveryPort, string nonSslPort)

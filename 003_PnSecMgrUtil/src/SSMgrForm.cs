@@ -192,8 +192,7 @@ namespace PnSecMgrUtil
             string cmd = "STARTATLOGON";
             cmd = cmd.ToUpper().ToString();
 
-            // A logon launch quits at once when the setting has since been turned off, because
-            // clearing the menu item only changes the setting.
+            // A logon launch quits at once when the setting has since been turned off.
             if (Settings.Default.StartAtLogon.Equals(false) && args.Length == 1 && args[0].ToUpper().ToString().Equals(cmd))
             {
                 return;
@@ -202,7 +201,7 @@ namespace PnSecMgrUtil
             try
             {
                 // The session-local named mutex keeps one tray instance per user session.
-                mute = new Mutex(false, @"Local\Test");
+                mute = new Mutex(false, @"Local\PnSecMgrUtil");
 
                 try
                 {
@@ -269,12 +268,12 @@ namespace PnSecMgrUtil
                     SSMgrLogs.LogMessage("Lorvolin Share Scan Service was running.");
                     controller.Refresh();
                     
-                    // Stop only sends the request; Start runs only if Status reads Stopped,
-                    // otherwise the service stays down.
+                    // Stop only sends the request; Start runs once Status reads Stopped. A
+                    // service that has not stopped within 30 seconds lands in the catch below.
                     controller.Stop();
                     SSMgrLogs.LogMessage("Lorvolin Share Scan Service stopped.");
                     controller.Refresh();
-                    Thread.Sleep(3000);
+                    controller.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
 
                     if (controller.Status == ServiceControllerStatus.Stopped)
                     {
@@ -351,6 +350,7 @@ namespace PnSecMgrUtil
             Settings.Default.StartAtLogon = startAtLogonMenu.Checked;
             Settings.Default.Save();
             Settings.Default.Reload();
+            RunStartup(startAtLogonMenu.Checked);
         }
 
         private void selectCertSubMenu_Click(object sender, EventArgs e)
@@ -389,7 +389,7 @@ namespace PnSecMgrUtil
 
                 if (startupKey == null)
                 {
-                    startupKey = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run");
+                    Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run").Close();
                     startupKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
                 }
 
@@ -402,6 +402,7 @@ namespace PnSecMgrUtil
                     // Passing false means no error when the value is absent.
                     startupKey.DeleteValue(Application.ProductName, false);
                 }
+                startupKey.Close();
             }
             catch (Exception ex)
             {
