@@ -137,6 +137,7 @@ namespace Tests
         [InlineData("", "50181", "Enter the discovery port.")]
         [InlineData("50180", "", "Enter the non-SSL port.")]
         [InlineData("1024", "50181", "Enter a discovery port number from 49152 to 65535.")]
+        [InlineData("50 80", "50181", "Enter the discovery port.")]
         public void PortSettingRefusesAnEmptyFieldOrABadDiscoveryPortAndChangesNothing(string discoveryPort, string nonSslPort, string message)
         {
             SSMgrPortSettingForm form = OpenPortSetting(discoveryPort, nonSslPort);

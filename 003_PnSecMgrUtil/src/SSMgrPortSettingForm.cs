@@ -123,10 +123,13 @@ namespace PnSecMgrUtil
             ssl256RadioBtn.Enabled = sslChkBox.Checked;
         }
 
-        /// <summary>Shows the message and returns true when the field holds nothing.</summary>
+        /// <summary>
+        /// Shows the message and returns true when the field holds nothing, or a blank between
+        /// digits, which Convert.ToInt32 cannot read.
+        /// </summary>
         private bool IsEmpty(MaskedTextBox box, string messageId)
         {
-            if (box.Text.Trim().Length > 0) return false;
+            if (box.Text.Trim().Length > 0 && !box.Text.Trim().Contains(" ")) return false;
             MessageBox.Show(SSMgrResourceMgr.GetResouceString(messageId), SSMgrResourceMgr.GetResouceString("AppName"));
             box.Focus();
             return true;

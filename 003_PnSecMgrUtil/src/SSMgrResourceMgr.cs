@@ -43,15 +43,14 @@ namespace PnSecMgrUtil
                 resourceMgr = ResourceManager.CreateFileBasedResourceManager(_BaseName,
                     _ExeDir, null);
                 resStr = resourceMgr.GetString(ID, ci);
-                return resStr;
+                if (resStr != null) return resStr;
             }
             catch (Exception e)
             {
                 SSMgrLogs.LogMessage("Exception: " + e.Message);
             }
-             // Reached when building the file-based manager throws, not when GetString returns
-             // null for a missing key; that null is returned at line 45 and the built-in text is
-             // never tried.
+             // Reached when the file-based manager throws or lacks the ID: the built-in text is
+             // used then.
              return Properties.Resources.ResourceManager.GetString(ID,
                Properties.Resources.Culture);
         }
