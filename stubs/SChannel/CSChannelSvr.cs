@@ -21,9 +21,6 @@ namespace SSL
 
         private TlsServerProtocol protocol;
 
-        /// <summary>Mono's certificate store and key files are read by one handshake at a time.</summary>
-        private static readonly object storeLock = new object();
-
         /// <summary>
         /// The handshake on an accepted socket with the current user's Root certificate of that
         /// thumbprint. It reads the socket one record at a time, so nothing past the client's last
@@ -37,8 +34,7 @@ namespace SSL
             {
                 byte[] hash = new byte[length];
                 Marshal.Copy((IntPtr)thumbprint, hash, 0, hash.Length);
-                Server server;
-                lock (storeLock) server = new Server(FindCertificate(BitConverter.ToString(hash).Replace("-", "")));
+                Server server = new Server(FindCertificate(BitConverter.ToString(hash).Replace("-", "")));
                 protocol = new TlsServerProtocol();
                 protocol.Accept(server);
                 while (!server.Done)
