@@ -23,21 +23,37 @@ namespace Tests
         private static readonly string keyPairs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "keypairs");
         private readonly string dir = Path.Combine(Path.GetTempPath(), "sharescan-cert-" + Guid.NewGuid().ToString("N"));
         private readonly string[] keyPairsBefore;
-        public readonly X509Certificate2 Certificate;
+        public X509Certificate2 Certificate;
 
         public TestCertificate(int lifetime = 0)
         {
             Directory.CreateDirectory(dir);
             keyPairsBefore = Directory.Exists(keyPairs) ? Directory.GetFiles(keyPairs) : new string[0];
-            if (lifetime > 0) WriteShortLived(lifetime);
-            else Run("openssl", "req -x509 -newkey rsa:2048 -nodes -subj /CN=ShareScanTest -days 2 -keyout k.pem -out c.pem");
-            Run("openssl", "pkcs12 -export -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -passout pass:test -in c.pem -inkey k.pem -out t.pfx");
-            Run("certmgr", "-importKey -c -p test Trust t.pfx");
-            Certificate = new X509Certificate2(Path.Combine(dir, "t.pfx"), "test");
+            // Mono's store shows no private key when one of the key's numbers has a leading zero
+            // byte (a few keys in a hundred); such a key is made again.
+            do
+            {
+                if (Certificate != null) Remove();
+                if (lifetime > 0) WriteShortLived(lifetime);
+                else Run("openssl", "req -x509 -newkey rsa:2048 -nodes -subj /CN=ShareScanTest -days 2 -keyout k.pem -out c.pem");
+                Run("openssl", "pkcs12 -export -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -passout pass:test -in c.pem -inkey k.pem -out t.pfx");
+                Run("certmgr", "-importKey -c -p test Trust t.pfx");
+                Certificate = new X509Certificate2(Path.Combine(dir, "t.pfx"), "test");
+                X509Store store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+                store.Open(OpenFlags.ReadWrite);
+                store.Add(new X509Certificate2(Certificate.RawData));
+                store.Close();
+            }
+            while (!InStoreWithKey());
+        }
+
+        private bool InStoreWithKey()
+        {
             X509Store store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
-            store.Open(OpenFlags.ReadWrite);
-            store.Add(new X509Certificate2(Certificate.RawData));
+            store.Open(OpenFlags.ReadOnly);
+            bool found = store.Certificates.Cast<X509Certificate2>().Any(c => c.Thumbprint == Certificate.Thumbprint && c.HasPrivateKey);
             store.Close();
+            return found;
         }
 
         /// <summary>Writes k.pem and c.pem as openssl req does, valid for lifetime seconds from now.</summary>
@@ -70,13 +86,18 @@ namespace Tests
             }
         }
 
-        public void Dispose()
+        private void Remove()
         {
             X509Store store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
             store.Open(OpenFlags.ReadWrite);
             store.Remove(Certificate);
             store.Close();
             foreach (string file in Directory.GetFiles(keyPairs).Except(keyPairsBefore)) File.Delete(file);
+        }
+
+        public void Dispose()
+        {
+            Remove();
             Directory.Delete(dir, true);
         }
     }
