@@ -62,14 +62,21 @@ namespace Tests
             }
         }
 
-        [Fact]
-        public void CommandsDriveTheScannerAndLockItAgainstOtherStations()
+        /// <summary>Starts the TCP server with SSL off on this port.</summary>
+        private static SSMgrTcpServer ListenPlain(int port)
         {
-            FenveVo.Properties.Settings.Default.NonSSLPortNumber = NonSslPort + 1;
+            FenveVo.Properties.Settings.Default.NonSSLPortNumber = port;
             FenveVo.Properties.Settings.Default.SSLStatus = false;
             FenveVo.Properties.Settings.Default.Save();
             SSMgrTcpServer server = new SSMgrTcpServer();
             server.StartListen();
+            return server;
+        }
+
+        [Fact]
+        public void CommandsDriveTheScannerAndLockItAgainstOtherStations()
+        {
+            SSMgrTcpServer server = ListenPlain(NonSslPort + 1);
             try
             {
                 using (Station first = new Station("127.0.0.1", NonSslPort + 1))
@@ -99,11 +106,7 @@ namespace Tests
         [Fact]
         public void StationsThatStallLoseTheirSessionAndTheirLock()
         {
-            FenveVo.Properties.Settings.Default.NonSSLPortNumber = NonSslPort + 2;
-            FenveVo.Properties.Settings.Default.SSLStatus = false;
-            FenveVo.Properties.Settings.Default.Save();
-            SSMgrTcpServer server = new SSMgrTcpServer();
-            server.StartListen();
+            SSMgrTcpServer server = ListenPlain(NonSslPort + 2);
             try
             {
                 using (Station idle = new Station("127.0.0.1", NonSslPort + 2))
