@@ -32,7 +32,7 @@ namespace LanveVo
             if (m_pSTIInterface == null)
             {
                 IStillImageW* pSti = null;
-                m_hResult = Module1.StiCreateInstanceW(IntPtr.Zero, STI_VERSION, &pSti, null);
+                m_hResult = NativeMethods.StiCreateInstanceW(IntPtr.Zero, STI_VERSION, &pSti, null);
                 if (m_hResult < 0) return m_hResult;
                 m_pSTIInterface = pSti;
             }
@@ -69,11 +69,11 @@ namespace LanveVo
             *outLen = 0;
             if (m_pPSNSTIDevice == null) return m_hResult = E_HANDLE;
             uint outSize = Math.Max(inLen, ESCAPE_OUT_MIN);
-            byte* answer = (byte*)Module1.malloc(outSize);
+            byte* answer = (byte*)NativeMethods.malloc(outSize);
             m_hResult = m_pPSNSTIDevice->Escape(0, inBuf, inLen, answer, outSize, outLen);
             if (m_hResult < 0)
             {
-                Module1.free(answer);
+                NativeMethods.free(answer);
                 *outLen = 0;
                 return m_hResult;
             }
@@ -90,7 +90,7 @@ namespace LanveVo
             *len = count;
         }
 
-        private unsafe void ex()
+        private unsafe void ReleaseStiInterfaces()
         {
             if (m_pPSNSTIDevice != null)
             {

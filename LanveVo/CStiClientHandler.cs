@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 
 namespace LanveVo
 {
@@ -15,8 +14,8 @@ namespace LanveVo
 
         public unsafe CStiClientHandler()
         {
-            m_pPSNSTIDevice = (IStiDevice*)0;
-            m_pSTIInterface = (IStillImageW*)0;
+            m_pPSNSTIDevice = null;
+            m_pSTIInterface = null;
             m_hResult = 0;
             m_isWoW64 = IsWow64();
         }
@@ -29,17 +28,16 @@ namespace LanveVo
         {
             if (pMemory != null)
             {
-                Module1.free(pMemory);
+                NativeMethods.free(pMemory);
             }
-            int result = 0;
-            return result;
+            return 0;
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool s)
+        protected virtual void Dispose(bool disposing)
         {
-            if (s)
+            if (disposing)
             {
-                ex();
+                ReleaseStiInterfaces();
             }
         }
 

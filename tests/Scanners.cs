@@ -13,7 +13,7 @@ namespace Tests
 
         public static void Install()
         {
-            string dir = Path.GetDirectoryName(typeof(Module1).Assembly.Location);
+            string dir = Path.GetDirectoryName(typeof(NativeMethods).Assembly.Location);
             File.WriteAllLines(Path.Combine(dir, "sti-scanners.txt"), new[] { First, Second });
         }
     }

@@ -102,7 +102,7 @@ namespace Tests
             ClientSettings.Default.Reload();
             Assert.Equal(station, ClientSettings.Default.ScanStation);
             Assert.Equal(Scanners.Second, ClientSettings.Default.STIScanner);
-            string[] device = File.ReadAllLines(Path.Combine(Path.GetDirectoryName(typeof(Module1).Assembly.Location), "share-scan-device.txt"));
+            string[] device = File.ReadAllLines(Path.Combine(Path.GetDirectoryName(typeof(NativeMethods).Assembly.Location), "share-scan-device.txt"));
             Assert.Equal(Scanners.Second, device[1]);
             Assert.StartsWith(device[0].Split('\t')[0] + "\t" + Station.TestHost + "\t", device[0]);
             list.Close();

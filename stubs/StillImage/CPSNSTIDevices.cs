@@ -11,8 +11,8 @@ namespace PNIMGXFERDLLINTF
         /// <summary>0 on success; the list stays in memory the caller does not free.</summary>
         public uint EnumPSNSTIDevices(byte** buffer, uint* length)
         {
-            byte[] names = Encoding.ASCII.GetBytes(string.Join("\t", Module1.Scanners()));
-            *buffer = (byte*)Module1.malloc((uint)names.Length);
+            byte[] names = Encoding.ASCII.GetBytes(string.Join("\t", NativeMethods.Scanners()));
+            *buffer = (byte*)NativeMethods.malloc((uint)names.Length);
             Marshal.Copy(names, 0, (IntPtr)(*buffer), names.Length);
             *length = (uint)names.Length;
             return 0;

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 
-public static unsafe class Module1
+public static unsafe class NativeMethods
 {
     internal const int S_OK = 0;
     internal const int STIERR_INVALID_DEVICE_NAME = unchecked((int)0x8007007B);
@@ -32,7 +32,7 @@ public static unsafe class Module1
     /// <summary>The scanners this stand-in reaches, as listed in sti-scanners.txt.</summary>
     public static string[] Scanners()
     {
-        string file = Path.Combine(Path.GetDirectoryName(typeof(Module1).Assembly.Location), "sti-scanners.txt");
+        string file = Path.Combine(Path.GetDirectoryName(typeof(NativeMethods).Assembly.Location), "sti-scanners.txt");
         if (!File.Exists(file)) return new string[0];
         return Array.FindAll(File.ReadAllLines(file), name => name.Trim().Length > 0);
     }
@@ -46,18 +46,18 @@ public unsafe struct IStillImageW
     public int CreateDevice(string deviceName, uint mode, IStiDevice** ppDevice, void* punkOuter)
     {
         *ppDevice = null;
-        if (deviceName == null || Array.IndexOf(Module1.Scanners(), deviceName) < 0)
-            return Module1.STIERR_INVALID_DEVICE_NAME;
-        *ppDevice = (IStiDevice*)Module1.malloc((uint)sizeof(IStiDevice));
+        if (deviceName == null || Array.IndexOf(NativeMethods.Scanners(), deviceName) < 0)
+            return NativeMethods.STIERR_INVALID_DEVICE_NAME;
+        *ppDevice = (IStiDevice*)NativeMethods.malloc((uint)sizeof(IStiDevice));
         (*ppDevice)->handle = IStiDevice.Open(deviceName);
-        return Module1.S_OK;
+        return NativeMethods.S_OK;
     }
 
     public uint Release()
     {
         fixed (IStillImageW* self = &this)
         {
-            Module1.free(self);
+            NativeMethods.free(self);
         }
         return 0;
     }
@@ -89,9 +89,9 @@ public unsafe struct IStiDevice
             int holder;
             string name = names[handle];
             if (lockHolders.TryGetValue(name, out holder) && holder != handle)
-                return Module1.STIERR_DEVICE_LOCKED;
+                return NativeMethods.STIERR_DEVICE_LOCKED;
             lockHolders[name] = handle;
-            return Module1.S_OK;
+            return NativeMethods.S_OK;
         }
     }
 
@@ -103,7 +103,7 @@ public unsafe struct IStiDevice
             string name = names[handle];
             if (lockHolders.TryGetValue(name, out holder) && holder == handle)
                 lockHolders.Remove(name);
-            return Module1.S_OK;
+            return NativeMethods.S_OK;
         }
     }
 
@@ -112,7 +112,7 @@ public unsafe struct IStiDevice
         uint count = Math.Min(inSize, outSize);
         Buffer.MemoryCopy(inData, outData, outSize, count);
         *actualOut = count;
-        return Module1.S_OK;
+        return NativeMethods.S_OK;
     }
 
     public uint Release()
@@ -124,7 +124,7 @@ public unsafe struct IStiDevice
         }
         fixed (IStiDevice* self = &this)
         {
-            Module1.free(self);
+            NativeMethods.free(self);
         }
         return 0;
     }
