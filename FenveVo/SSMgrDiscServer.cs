@@ -267,7 +267,7 @@ namespace FenveVo
                     ipepLocal = new IPEndPoint(IPAddress.Any, 0);
                 }
 
-                EndPoint epSender = (EndPoint)ipepLocal;
+                EndPoint epSender = ipepLocal;
 
                 if (Socket.SupportsIPv4)
                 {
@@ -330,9 +330,7 @@ namespace FenveVo
             {
                 // Creating the receiving end of the data based on the sender
 
-                IPEndPoint ipeSender = new IPEndPoint(IPAddress.Any, 0);
-                
-                EndPoint epSender = (EndPoint)ipeSender;
+                EndPoint epSender = new IPEndPoint(IPAddress.Any, 0);
 
                 // End the IPv4 receive process
 
@@ -361,7 +359,7 @@ namespace FenveVo
 
                 if (inData.cmdCommand == Command.STIDeviceDiscovery)
                 {
-                    CPSNSTIDevices maStiDevices = new CPSNSTIDevices();
+                    CPSNSTIDevices stiDevices = new CPSNSTIDevices();
 
                     // A one-byte zero buffer is the fallback, so a failed enumeration still sends
                     // one byte to the client.
@@ -373,7 +371,7 @@ namespace FenveVo
 
                     // A zero return means success; pBytes and bytes then describe the device list
                     // produced by the native call.
-                    uint iRetValue = maStiDevices.EnumPSNSTIDevices(&pBytes, &bytes);
+                    uint iRetValue = stiDevices.EnumPSNSTIDevices(&pBytes, &bytes);
 
                     if (iRetValue == 0)
                     {
@@ -424,9 +422,7 @@ namespace FenveVo
             {
                 // Creating the receiving end of the data based on the sender
 
-                IPEndPoint ipeSender = new IPEndPoint(IPAddress.IPv6Any, 0);
-
-                EndPoint epSender = (EndPoint)ipeSender;
+                EndPoint epSender = new IPEndPoint(IPAddress.IPv6Any, 0);
 
                 // End the IPv6 receive process
 
@@ -455,7 +451,7 @@ namespace FenveVo
 
                 if (inData.cmdCommand == Command.STIDeviceDiscovery)
                 {
-                    CPSNSTIDevices maStiDevices = new CPSNSTIDevices();
+                    CPSNSTIDevices stiDevices = new CPSNSTIDevices();
 
                     byte[] bufferBytes = new byte[1];
 
@@ -463,7 +459,7 @@ namespace FenveVo
 
                     byte* pBytes = null;
 
-                    uint iRetValue = maStiDevices.EnumPSNSTIDevices(&pBytes, &bytes);
+                    uint iRetValue = stiDevices.EnumPSNSTIDevices(&pBytes, &bytes);
 
                     if (iRetValue == 0)
                     {

@@ -144,8 +144,7 @@ namespace FenveVo
 				STIUStationHandler uStnHandlerObj = new STIUStationHandler();
 				uStnHandlerObj._uStnConnSock = _mainSocket.EndAccept (asyn);
 				_mainSocket.BeginAccept(new AsyncCallback(OnClientConnect), asyn);
-				string uStnCount = new string (Convert.ToString(_uStationList.Count).ToCharArray());
-				SSMgrLogs.LogMessage("V4 Connected. Connection count:"+uStnCount);
+				SSMgrLogs.LogMessage("V4 Connected. Connection count:"+_uStationList.Count);
 				
 				uint hdrSize=0;
 				uint trailerSize=0;
@@ -174,8 +173,7 @@ namespace FenveVo
 				}
 				
 				uStnHandlerObj.SetEncrDataSizes(hdrSize, trailerSize);
-				string sSTrailerSize = new string (Convert.ToString(hdrSize).ToCharArray());
-				SSMgrLogs.LogMessage("SetEncr - hdrTrailerSize:"+sSTrailerSize);
+				SSMgrLogs.LogMessage("SetEncr - hdrTrailerSize:"+hdrSize);
 				lock(_uStationList) _uStationList.Add(uStnHandlerObj);
 			
 				uStnHandlerObj.WaitForUserStationData();
@@ -227,7 +225,7 @@ namespace FenveVo
 					long ticksDiff = gcWatchStart - uStnTicks;
 				
 					SSMgrLogs.LogMessage("GCTicks :"+gcWatchStart+" uStnTicks: "+uStnTicks);
-					if(ticksDiff > (PSN_USTN_MAXLIFE * 10 * 1000000) && (uStnTicks > 0))
+					if(ticksDiff > (PSN_USTN_MAXLIFE * TimeSpan.TicksPerSecond) && (uStnTicks > 0))
 					{
 						uStn.ObjectCleanup();
 						_uStationList.Remove(uStn);

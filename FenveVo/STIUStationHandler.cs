@@ -361,8 +361,7 @@ namespace FenveVo
 							   decryptedSize > dataBuffer.Length - encrPtr)
 								throw new IOException("ESCAPE data exceeds announced size");
 							
-							string sdecryptedSize = new string (Convert.ToString(totalDataRead).ToCharArray());
-							SSMgrLogs.LogMessage("ProcessUStationCommand: Read Encr data:"+sdecryptedSize);
+							SSMgrLogs.LogMessage("ProcessUStationCommand: Read Encr data:"+totalDataRead);
 
 							Array.Copy(encrDataBuffer, 0, dataBuffer,encrPtr, decryptedSize);
 							encrPtr+=decryptedSize;
@@ -381,8 +380,7 @@ namespace FenveVo
 				    	
 				    }
 				    
-					string sTotalDataRead = new string (Convert.ToString(totalDataRead).ToCharArray());
-					SSMgrLogs.LogMessage("ProcessUStationCommand: Read data:"+sTotalDataRead);
+					SSMgrLogs.LogMessage("ProcessUStationCommand: Read data:"+totalDataRead);
 				    
 				    
 					int stiErr=0;
@@ -406,13 +404,13 @@ namespace FenveVo
 					if(_isTLSEnabled == false)
 					{
 						int headerLen = Encoding.ASCII.GetBytes(
-						                     ackStrBuilder.ToString().ToCharArray()).GetLength(0);
+						                     ackStrBuilder.ToString()).Length;
 						
 						byte[] bCombinedData = new byte[headerLen + sti_out_len];
 						
 						for(int iIterator=0; iIterator < headerLen; iIterator++)
 						{
-							bCombinedData[iIterator] = Encoding.ASCII.GetBytes(ackStrBuilder.ToString().ToCharArray())[iIterator];
+							bCombinedData[iIterator] = Encoding.ASCII.GetBytes(ackStrBuilder.ToString())[iIterator];
 						}
 					
 					    for(int iIterator=0; iIterator < sti_out_len; iIterator++)
@@ -424,7 +422,7 @@ namespace FenveVo
 					}
 					else
 					{
-						SendData(Encoding.ASCII.GetBytes(ackStrBuilder.ToString().ToCharArray()));
+						SendData(Encoding.ASCII.GetBytes(ackStrBuilder.ToString()));
 						
 						byte[] bDataBuffer = new byte[sti_out_len];
 						
@@ -444,7 +442,7 @@ namespace FenveVo
 				}
 				else if (stiCmd.Equals("SETDEV"))
 				{
-					_stiDevice = new String(stiCmdParam.ToCharArray());
+					_stiDevice = stiCmdParam;
 					
 					int stiErr = 0;
 				    
@@ -515,7 +513,7 @@ namespace FenveVo
 			{
 				ackStrBuilder.AppendFormat("ACKFAI{0}{1,22}", '\t', Encoding.ASCII.GetString(bErrorStream));
 			}
-			SendData(Encoding.ASCII.GetBytes(ackStrBuilder.ToString().ToCharArray()));
+			SendData(Encoding.ASCII.GetBytes(ackStrBuilder.ToString()));
 
 			return true;
 		}
