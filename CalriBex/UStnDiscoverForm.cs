@@ -31,13 +31,13 @@ namespace CalriBex
             scanStationNameLbl.Text = "";
             STIScannerNameLbl.Text = "";
             string ssName = Settings.Default.ScanStation;
-            string mName = Settings.Default.STIScanner;
+            string scannerName = Settings.Default.STIScanner;
             // "-1" is the setting default, meaning nothing has been chosen. The names appear only
             // when both are set.
-            if (!ssName.Equals("-1") && !mName.Equals("-1"))
+            if (!ssName.Equals("-1") && !scannerName.Equals("-1"))
             {
                 scanStationNameLbl.Text = ssName;
-                STIScannerNameLbl.Text = mName;
+                STIScannerNameLbl.Text = scannerName;
             }
         }
 

@@ -162,10 +162,9 @@ namespace CalriBex
             Properties.Settings.Default.Reload();
 
             String MyKey = "STARTATLOGON";
-            MyKey = MyKey.ToUpper().ToString();
             // Only a launch with the single STARTATLOGON argument, which RunStartup writes, is
             // gated by the setting; the match ignores case, and a manual launch always runs.
-            if ((Properties.Settings.Default.StartAtLogon.Equals(false)) && (args.Length == 1) && (args[0].ToUpper().ToString().Equals(MyKey)))
+            if ((Properties.Settings.Default.StartAtLogon.Equals(false)) && (args.Length == 1) && (args[0].ToUpper().Equals(MyKey)))
                 return;
 
             // A session-local named mutex keeps one instance per logon session; any process using
@@ -282,7 +281,7 @@ namespace CalriBex
                 if (RunOnStartup)
                 {
                     // The appended argument lets Main tell a logon launch apart from a manual one.
-                    key.SetValue(Application.ProductName, Application.ExecutablePath.ToString() + " STARTATLOGON");
+                    key.SetValue(Application.ProductName, Application.ExecutablePath + " STARTATLOGON");
                 }
                 else
                 {

@@ -16,7 +16,7 @@ namespace CalriBex
 
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.Label ssdpLbl;
-        private System.Windows.Forms.Label sslLbl;
+        private System.Windows.Forms.Label discLbl;
         private System.Windows.Forms.Button OkBtn;
         private System.Windows.Forms.Button cancelBtn;
         private System.Windows.Forms.MaskedTextBox ssdpMskdTxtBox;
@@ -37,7 +37,7 @@ namespace CalriBex
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(UStnPortSettingForm));
             this.ssdpLbl = new System.Windows.Forms.Label();
-            this.sslLbl = new System.Windows.Forms.Label();
+            this.discLbl = new System.Windows.Forms.Label();
             this.OkBtn = new System.Windows.Forms.Button();
             this.cancelBtn = new System.Windows.Forms.Button();
             this.ssdpMskdTxtBox = new System.Windows.Forms.MaskedTextBox();
@@ -53,14 +53,14 @@ namespace CalriBex
             this.ssdpLbl.TabIndex = 0;
             this.ssdpLbl.Text = "Scanner Terminal Discovery Port: ";
             // 
-            // sslLbl
+            // discLbl
             // 
-            this.sslLbl.AutoSize = true;
-            this.sslLbl.Location = new System.Drawing.Point(12, 47);
-            this.sslLbl.Name = "sslLbl";
-            this.sslLbl.Size = new System.Drawing.Size(134, 13);
-            this.sslLbl.TabIndex = 1;
-            this.sslLbl.Text = "Discovery Time (In Secs):  ";
+            this.discLbl.AutoSize = true;
+            this.discLbl.Location = new System.Drawing.Point(12, 47);
+            this.discLbl.Name = "discLbl";
+            this.discLbl.Size = new System.Drawing.Size(134, 13);
+            this.discLbl.TabIndex = 1;
+            this.discLbl.Text = "Discovery Time (In Secs):  ";
             // 
             // OkBtn
             // 
@@ -112,7 +112,7 @@ namespace CalriBex
             this.Controls.Add(this.ssdpMskdTxtBox);
             this.Controls.Add(this.cancelBtn);
             this.Controls.Add(this.OkBtn);
-            this.Controls.Add(this.sslLbl);
+            this.Controls.Add(this.discLbl);
             this.Controls.Add(this.ssdpLbl);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
@@ -121,8 +121,8 @@ namespace CalriBex
             this.Name = "UStnPortSettingForm";
             this.ShowIcon = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-            this.Load += new System.EventHandler(this.SScanUSMgrPortSettingForm_Load);
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.SScanSSMgrPortSettingForm_FormClosing);
+            this.Load += new System.EventHandler(this.UStnPortSettingForm_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.UStnPortSettingForm_FormClosing);
             this.ResumeLayout(false);
             this.PerformLayout();
 
@@ -136,13 +136,13 @@ namespace CalriBex
             this.mi = mi;
 
             ssdpLbl.Text = (UStnResourceMgr.GetResouceString("SSDPLblStr"));
-            sslLbl.Text = (UStnResourceMgr.GetResouceString("DiscoveredLblStr"));
+            discLbl.Text = (UStnResourceMgr.GetResouceString("DiscoveredLblStr"));
             OkBtn.Text = (UStnResourceMgr.GetResouceString("Ok"));
             cancelBtn.Text = (UStnResourceMgr.GetResouceString("Cancel"));
             this.Text = (UStnResourceMgr.GetResouceString("PortSettingsFormName"));
         }
 
-        private void SScanUSMgrPortSettingForm_Load(object sender, EventArgs e)
+        private void UStnPortSettingForm_Load(object sender, EventArgs e)
         {
             ssdpMskdTxtBox.Text = Settings.Default.SSDPort.ToString();
             discMskdTxtBox.Text = Settings.Default.DiscoveryTime.ToString();
@@ -169,11 +169,11 @@ namespace CalriBex
                 discMskdTxtBox.Focus();
                 return;
             }
-            int iSSLPortNo = Convert.ToInt32(ssdpMskdTxtBox.Text);
+            int discoveryPort = Convert.ToInt32(ssdpMskdTxtBox.Text);
             int iDiscVal = Convert.ToInt32(discMskdTxtBox.Text);
             // Only the dynamic/private port range 49152 to 65535 is accepted. The 00000 mask alone
             // would let values up to 99999 through.
-            if (iSSLPortNo < 49152 || iSSLPortNo > 65535)
+            if (discoveryPort < 49152 || discoveryPort > 65535)
             {
                 MessageBox.Show(UStnResourceMgr.GetResouceString("InvalidPortNumber"), UStnResourceMgr.GetResouceString("AppName"));
                 ssdpMskdTxtBox.Focus();
@@ -182,7 +182,7 @@ namespace CalriBex
             
             // Reached only after every check passes, so a refused entry leaves the stored settings
             // as they were.
-            Settings.Default.SSDPort = iSSLPortNo;
+            Settings.Default.SSDPort = discoveryPort;
             Settings.Default.DiscoveryTime = iDiscVal;
             Settings.Default.Save();
             Settings.Default.Reload();
@@ -193,7 +193,7 @@ namespace CalriBex
         {
             this.Close();
         }
-        private void SScanSSMgrPortSettingForm_FormClosing(object sender, FormClosingEventArgs e)
+        private void UStnPortSettingForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Runs on every close (OK, Cancel or the title bar), so the menu item that opened this
             // dialog becomes usable again.

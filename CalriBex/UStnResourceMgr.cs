@@ -27,7 +27,7 @@ namespace CalriBex
             }
             catch (Exception e)
             {
-                UStnLogs.LogMessage(e,"SetCurrentCultureInfo" , "SSMgrResourceMgr");
+                UStnLogs.LogMessage(e,"SetCurrentCultureInfo" , "UStnResourceMgr");
             }
         }
 

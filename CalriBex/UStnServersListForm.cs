@@ -218,8 +218,8 @@ namespace CalriBex
             this.Name = "UStnServersListForm";
             this.ShowIcon = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-            this.Load += new System.EventHandler(this.SScanUSMgrServersListForm_Load);
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.SScanUSMgrServersListForm_FormClosing);
+            this.Load += new System.EventHandler(this.UStnServersListForm_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.UStnServersListForm_FormClosing);
             this.sssGrpBox.ResumeLayout(false);
             this.sssGrpBox.PerformLayout();
             this.discGrpBox.ResumeLayout(false);
@@ -247,7 +247,7 @@ namespace CalriBex
             _udpDiscClient = new UDPDiscClient();
         }
 
-        private void SScanUSMgrServersListForm_Load(object sender, EventArgs e)
+        private void UStnServersListForm_Load(object sender, EventArgs e)
         {
             // Connect stays off until both a station and a scanner are selected.
             this.connectBtn.Enabled = false;
@@ -264,10 +264,10 @@ namespace CalriBex
             discoveryTimer.Close();
 
             bool v6 = false;
-            bool flag = false;
+            bool isSTIDiscovery = false;
             deviceList.Items.Clear();
 
-            _udpDiscClient.BroadCastToHosts(v6, Properties.Settings.Default.BroadcastAddress, flag);
+            _udpDiscClient.BroadCastToHosts(v6, Properties.Settings.Default.BroadcastAddress, isSTIDiscovery);
 
             ShowServersList();
 
@@ -308,8 +308,7 @@ namespace CalriBex
             this.addBtn.Enabled = false;
             this.dnsIpTxtBox.Enabled = false;
             Application.UseWaitCursor = true;
-            String discoverigLblStr = UStnResourceMgr.GetResouceString("DiscoverLblStr");
-            this.discoverigLbl.Text = discoverigLblStr;
+            this.discoverigLbl.Text = UStnResourceMgr.GetResouceString("DiscoverLblStr");
             this.discoverigLbl.Enabled = false;
             this.connectBtn.Enabled = false;
 
@@ -331,8 +330,8 @@ namespace CalriBex
             refreshTimer.Close();
 
             bool v6 = false;
-            bool flag = false;
-            _udpDiscClient.BroadCastToHosts(v6, Properties.Settings.Default.BroadcastAddress, flag);
+            bool isSTIDiscovery = false;
+            _udpDiscClient.BroadCastToHosts(v6, Properties.Settings.Default.BroadcastAddress, isSTIDiscovery);
 
             ShowServersList();
 
@@ -362,8 +361,7 @@ namespace CalriBex
             this.addBtn.Enabled = false;
             this.dnsIpTxtBox.Enabled = false;
             Application.UseWaitCursor = true;
-            String discDevLblStr = UStnResourceMgr.GetResouceString("DiscoveringScannersLblStr");
-            this.discoverigLbl.Text = discDevLblStr;
+            this.discoverigLbl.Text = UStnResourceMgr.GetResouceString("DiscoveringScannersLblStr");
             this.discoverigLbl.Enabled = false;
             this.deviceList.Items.Clear();
             this.deviceList.Refresh();
@@ -396,24 +394,20 @@ namespace CalriBex
             strArrary = strArrary[1].Split(')');
             String ipStr = strArrary[0].Trim();
 
-            bool isIPV4 = true;
-            bool isInAddr = true;
+            bool isIPv6 = true;
+            bool isSTIDiscovery = true;
 
             if (IPAddress.Parse(ipStr).AddressFamily == AddressFamily.InterNetwork)
             {
-                // isIPV4 is true, so an IPv4 address passes false here and an IPv6 address passes
-                // true below; the first argument is true only for IPv6, as v6 is in
-                // RefreshDiscovery.
-                _udpDiscClient.BroadCastToHosts(!isIPV4, ipStr, isInAddr);
+                _udpDiscClient.BroadCastToHosts(!isIPv6, ipStr, isSTIDiscovery);
             }
             else if (IPAddress.Parse(ipStr).AddressFamily == AddressFamily.InterNetworkV6)
             {
-                _udpDiscClient.BroadCastToHosts(isIPV4, ipStr, isInAddr);
+                _udpDiscClient.BroadCastToHosts(isIPv6, ipStr, isSTIDiscovery);
             }
             if (_udpDiscClient.UdpResponseList.Count > 0)
             {
-                String discDevInLblStr = UStnResourceMgr.GetResouceString("DiscoverPanDevicesLblStr");
-                this.discPanDevLbl.Text = discDevInLblStr + serversList.SelectedItem;
+                this.discPanDevLbl.Text = UStnResourceMgr.GetResouceString("DiscoverPanDevicesLblStr") + serversList.SelectedItem;
                 deviceList.Items.Clear();
 
                 // The first response holds the selected station's scanner names, separated by
@@ -421,7 +415,7 @@ namespace CalriBex
                 // characters are trimmed, and empty pieces are skipped.
                 foreach (String scannerName in _udpDiscClient.UdpResponseList[0].ToString().Split(new char[] { '\t' }))
                 {
-                    String scannerNameStr = scannerName.ToString().Trim(new char[] { '\n', '\0', '\t' });
+                    String scannerNameStr = scannerName.Trim(new char[] { '\n', '\0', '\t' });
                     if (scannerNameStr.Length > 0)
                     {
                         deviceList.Items.Add(scannerNameStr);
@@ -453,17 +447,6 @@ namespace CalriBex
         private unsafe void connectBtn_Click(object sender, EventArgs e)
         {
             CPSNStiProxy sti = new CPSNStiProxy();
-            String server = "";
-            if(serversList.SelectedItem != null)
-            {
-                String[] serverStrArr;
-                serverStrArr = serversList.SelectedItem.ToString().Split('(');
-                server = serverStrArr[1].Trim();
-                String[] ip;
-                ip = server.Split(')');
-                ip[0].Trim();
-                int serverIndex = serversList.SelectedIndex;
-            }
             // Used when no scanner row is selected.
             String scannerName = "KV-S1025C";
             if (deviceList.SelectedItem != null)
@@ -478,8 +461,8 @@ namespace CalriBex
             // on scanStationList being sorted too, so that position i holds the raw response for
             // the i-th row on screen.
             string scanStation = scanStationList[serversList.SelectedIndex].ToString();
-            byte[] byteArray = enc.GetBytes((scanStation + "\0").ToCharArray());
-            byte[] deviceArray = enc.GetBytes((scannerName + "\0").ToCharArray());
+            byte[] byteArray = enc.GetBytes(scanStation + "\0");
+            byte[] deviceArray = enc.GetBytes(scannerName + "\0");
             
             // fixed pins both byte arrays so the pointers stay valid for the whole native call.
             fixed (Byte* pServer = byteArray, pScanner = deviceArray) 
@@ -558,8 +541,8 @@ namespace CalriBex
                     this.discoverigLbl.Text = UStnResourceMgr.GetResouceString("DiscoveringTerminal");
                     IPAddress ipAddr;
                     String ipAddrStr = "";
-                    bool isIPV4 = true;
-                    bool isInAddr = false;
+                    bool isIPv6 = true;
+                    bool isSTIDiscovery = false;
                     // A literal address is used as typed; otherwise the first non-empty address
                     // from DNS is used.
                     bool isValidIPAddress = IPAddress.TryParse(hostNameIpStr, out ipAddr);
@@ -583,13 +566,11 @@ namespace CalriBex
                     // throws. The outer catch then reports the host as not found.
                     if (IPAddress.Parse(ipAddrStr).AddressFamily == AddressFamily.InterNetworkV6)
                     {
-                        _udpDiscClient.BroadCastToHosts(isIPV4, ipAddrStr, isInAddr);
+                        _udpDiscClient.BroadCastToHosts(isIPv6, ipAddrStr, isSTIDiscovery);
                     }
                     else if (IPAddress.Parse(ipAddrStr).AddressFamily == AddressFamily.InterNetwork)
                     {
-                        // !isIPV4 passes false for an IPv4 address, matching the IPv6 branch
-                        // above, which passes true.
-                        _udpDiscClient.BroadCastToHosts(!isIPV4, ipAddrStr, isInAddr);
+                        _udpDiscClient.BroadCastToHosts(!isIPv6, ipAddrStr, isSTIDiscovery);
                     }
                     if (_udpDiscClient.UdpResponseList.Count == 0)
                     {
@@ -671,9 +652,7 @@ namespace CalriBex
                         }
                         
                         IPAddress ipAddrTemp = IPAddress.Parse(strings[1]);
-                        // Compares enum names: AddressFamily.InterNetworkV6 and
-                        // ProtocolFamily.InterNetworkV6 both print as "InterNetworkV6".
-                        if (ipAddrTemp.AddressFamily.ToString() == ProtocolFamily.InterNetworkV6.ToString())
+                        if (ipAddrTemp.AddressFamily == AddressFamily.InterNetworkV6)
                         {
                             long respondedScopeId = IPAddress.Parse(strings[1]).ScopeId;
                             // A reply carrying a nonzero scope that differs from this machine's
@@ -757,11 +736,10 @@ namespace CalriBex
             try
             {
                 String strHostName = Dns.GetHostName();                
-                new ASCIIEncoding();
                 IPHostEntry host = Dns.GetHostEntry(strHostName);
                 foreach (IPAddress ip in host.AddressList)
                 {
-                    if (ip.AddressFamily.ToString() == ProtocolFamily.InterNetworkV6.ToString() && ip.ScopeId != 0)
+                    if (ip.AddressFamily == AddressFamily.InterNetworkV6 && ip.ScopeId != 0)
                     {
                         return ip.ScopeId;
                     }
@@ -802,7 +780,7 @@ namespace CalriBex
             }
         }
 
-        private void SScanUSMgrServersListForm_FormClosing(object sender, FormClosingEventArgs e)
+        private void UStnServersListForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             // Re-enables the menu item passed to the constructor.
             this.mi.Enabled = true;
