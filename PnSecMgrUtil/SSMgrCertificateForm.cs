@@ -70,7 +70,6 @@ namespace PnSecMgrUtil
                 // "-1" means no certificate has been chosen yet, so no row is marked.
                 if (PnSecMgrUtil.Properties.Settings.Default.CertificateThumbPrint != "-1")
                 {
-                    int noOfSavedCerts = PnSecMgrUtil.Properties.Settings.Default.Certificates.Count;
                     storedThumbPrint=PnSecMgrUtil.Properties.Settings.Default.CertificateThumbPrint;
                     //if user had previously selected this cert then put a star mark and set the select index to it    
                     if (storedThumbPrint.Equals(certs._SSCertList[i].thumbPrint))
@@ -103,8 +102,7 @@ namespace PnSecMgrUtil
 
         private void OkBtn_Click(object sender, EventArgs e)
         {
-            ListView.SelectedListViewItemCollection items = new ListView.SelectedListViewItemCollection(this.certificateListView);
-            items = this.certificateListView.SelectedItems;
+            ListView.SelectedListViewItemCollection items = this.certificateListView.SelectedItems;
             // OK is enabled only for a single, unmarked selection, so items[0] exists and its text
             // carries no mark.
             string cerHolder = items[0].SubItems[0].Text;
@@ -129,8 +127,7 @@ namespace PnSecMgrUtil
                     break;
                 }
             }
-            ListView.SelectedIndexCollection sc = this.certificateListView.SelectedIndices;
-            int selectIndex = sc[0];
+            int selectIndex = this.certificateListView.SelectedIndices[0];
             //Put a * mark int he selected item's prefix
             for (int i = 0; i < this.certificateListView.Items.Count; i++ )
             {
@@ -171,8 +168,7 @@ namespace PnSecMgrUtil
         {
             this.OkBtn.Enabled=true;
             //let us disable the ok button run the root cert tasks twice if user has selected the starred item
-            ListView.SelectedListViewItemCollection items = new ListView.SelectedListViewItemCollection(this.certificateListView);
-            items = this.certificateListView.SelectedItems;
+            ListView.SelectedListViewItemCollection items = this.certificateListView.SelectedItems;
             // Setting an item's ForeColor sets it on the first subitem, so this finds the row
             // marked DarkBlue. OK stays off when nothing is selected or the marked row is chosen
             // again.

@@ -177,23 +177,22 @@ namespace PnSecMgrUtil
 		[STAThread]
         static private void Main(string[] args)
         {
-            Mutex mute = null;
+            Mutex mutex = null;
 
             // Any other argument count leaves both fields empty.
             if (args.Length == ELEVATED_NUM_ARGS)
             {
                 // The command is upper-cased here, so the Load comparisons ignore case.
-                elevateStatus = args[0].ToString().ToUpper();
-                elevateArgs = args[1].ToString();
+                elevateStatus = args[0].ToUpper();
+                elevateArgs = args[1];
             }
 
             Settings.Default.Reload();
 
             string cmd = "STARTATLOGON";
-            cmd = cmd.ToUpper().ToString();
 
             // A logon launch quits at once when the setting has since been turned off.
-            if (Settings.Default.StartAtLogon.Equals(false) && args.Length == 1 && args[0].ToUpper().ToString().Equals(cmd))
+            if (Settings.Default.StartAtLogon.Equals(false) && args.Length == 1 && args[0].ToUpper().Equals(cmd))
             {
                 return;
             }
@@ -201,13 +200,13 @@ namespace PnSecMgrUtil
             try
             {
                 // The session-local named mutex keeps one tray instance per user session.
-                mute = new Mutex(false, @"Local\PnSecMgrUtil");
+                mutex = new Mutex(false, @"Local\PnSecMgrUtil");
 
                 try
                 {
                     // A zero timeout means no waiting. An AbandonedMutexException still grants
                     // ownership, so the run continues after the catch.
-                    if (!mute.WaitOne(0, false))
+                    if (!mutex.WaitOne(0, false))
                     {
                         return;
                     }
@@ -221,12 +220,12 @@ namespace PnSecMgrUtil
             }
             finally
             {
-                // Release throws when this instance returned without owning the mutex, or mute is
+                // Release throws when this instance returned without owning the mutex, or mutex is
                 // null when creating it failed; the catch keeps exit quiet.
                 try
                 {
-                    mute.ReleaseMutex();
-                    mute.Close();
+                    mutex.ReleaseMutex();
+                    mutex.Close();
                 }
                 catch (Exception ex)
                 {
@@ -289,16 +288,16 @@ namespace PnSecMgrUtil
 
                 SScanSSMgrNotifyIcon.ContextMenu = SScanSSMgrContextMenu;
                 
-                StringCollection strTempArray = Settings.Default.Certificates;
+                StringCollection certificates = Settings.Default.Certificates;
 
                 // On first run, a single "-1" entry is saved so later reads get a non-null
                 // collection.
-                if (strTempArray == null)
+                if (certificates == null)
                 {
-                    strTempArray = new StringCollection();
-                    strTempArray.Add("-1");
+                    certificates = new StringCollection();
+                    certificates.Add("-1");
 
-                    Settings.Default.Certificates = strTempArray;
+                    Settings.Default.Certificates = certificates;
                     Settings.Default.Save();
                     Settings.Default.Reload();
                 }
@@ -395,7 +394,7 @@ namespace PnSecMgrUtil
 
                 if (RunOnStartup)
                 {
-                    startupKey.SetValue(Application.ProductName, Application.ExecutablePath.ToString() + " STARTATLOGON");
+                    startupKey.SetValue(Application.ProductName, Application.ExecutablePath + " STARTATLOGON");
                 }
                 else
                 {
